@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Custom.RenraNia.Printing
+{
+	internal sealed class DiagnosticLog
+	{
+		private static string _tag = "TAG";
+
+		private static bool _enabled = false;
+
+		private static List<string> _entries;
+
+		public static void SetLoggingEnabled(bool enabled)
+		{
+			_enabled = enabled;
+			// Each call, enabling or disabling, replaces the list, so any entries not yet drained
+			// are lost. Until the first call the list is null, but the _enabled checks keep it
+			// from being used.
+			_entries = new List<string>();
+		}
+
+		public static void LogEvent(string source, string message)
+		{
+			if (_enabled)
+			{
+				DiagnosticLog.AddEntry(string.Concat(new string[]
+				{
+					Constants.STR_UTILS_LOGGERMETHODS_10,
+					source,
+					Constants.STR_UTILS_LOGGERMETHODS_11,
+					message
+				}));
+			}
+		}
+
+		public static void LogError(string source, string message)
+		{
+			if (_enabled)
+			{
+				DiagnosticLog.AddEntry(Constants.STR_UTILS_LOGGERMETHODS_0 + source + Constants.STR_UTILS_LOGGERMETHODS_1 + message);
+			}
+		}
+
+		private static void AddEntry(string entry)
+		{
+			string text = string.Format(Constants.UTILS_DATEFORMAT_0, DateTime.Now);
+			string text2 = DiagnosticLog._tag + text + entry;
+			bool flag = false;
+			checked
+			{
+				try
+				{
+					// The lock is taken on the list instance itself, so all access must go through
+					// this same object.
+					Monitor.Enter(_entries, ref flag);
+					// The log holds at most 500 entries. Once full, the oldest entry is dropped
+					// for each new one.
+					bool flag2 = _entries.Count >= 500;
+					if (flag2)
+					{
+						_entries.RemoveAt(0);
+					}
+					_entries.Add(text2);
+				}
+				finally
+				{
+					bool flag3 = flag;
+					if (flag3)
+					{
+						Monitor.Exit(DiagnosticLog._entries);
+					}
+				}
+			}
+		}
+
+		public static string[] DrainEntries()
+		{
+			// The result is null while logging is off, and an empty array when logging is on but
+			// nothing was recorded.
+			bool num = !_enabled;
+			checked
+			{
+				string[] result;
+				if (num)
+				{
+					result = null;
+				}
+				else
+				{
+					List<string> entries = null;
+					string[] result3;
+					try
+					{
+						bool flag = false;
+						try
+						{
+							// The list is captured into entries so that Exit releases exactly the
+							// object Enter locked.
+							Monitor.Enter(entries = _entries, ref flag);
+							string[] array = _entries.ToArray();
+							// Copying and clearing happen under one lock, so each entry is
+							// returned by only one drain.
+							_entries.RemoveRange(0, _entries.Count);
+							result3 = array;
+						}
+						finally
+						{
+							bool flag2 = flag;
+							if (flag2)
+							{
+								Monitor.Exit(entries);
+							}
+						}
+					}
+					finally
+					{
+					}
+					result = result3;
+				}
+				return result;
+			}
+		}
+
+		public static string GetCallerName()
+		{
+			string result;
+			string result2;
+			if (_enabled)
+			{
+				// Frame 1 is the method that called GetCallerName. This is only done when logging
+				// is on, because building a stack trace is costly.
+				StackTrace stackTrace = new StackTrace();
+				result = stackTrace.GetFrame(1).GetMethod().ReflectedType.Name;
+				result2 = result + ":" + stackTrace.GetFrame(1).GetMethod().Name;
+			}
+			else
+			{
+				result2 = "<Method>";
+			}
+			return result2;
+		}
+	}
+}
