@@ -2,10 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Security;
 using System.Text;
-using System.Windows.Resources;
 using Windows.Storage.Streams;
 
 namespace Custom.RenraNia

@@ -635,10 +635,10 @@ namespace Custom.RenraNia.Printing
             }
             #endregion
             // length counts the characters to encode, including any start and stop characters that
-            // are added. When stars is 3, it also counts the closing '*', which the scan stopped
-            // on without counting.
+            // are added. When a closing '*' was found (stars 2 or 3), it also counts it, since the
+            // scan stopped on it without counting.
             length = index;
-            if (stars == 3)
+            if (stars >= 2)
             {
                 length++;
             }
@@ -692,9 +692,9 @@ namespace Custom.RenraNia.Printing
             #endregion
             #region Check digit for odd length
             // An odd digit count gets a check digit (weights 3 and 1, starting with 3 on the first
-            // digit), added at the front so the count becomes even. ITF encodes digits in pairs.
+            // digit), added at the end so the count becomes even. ITF encodes digits in pairs.
             // For example, 123 gives 3·4 + 2 = 14, so the check digit is 6 and the data becomes
-            // 6123.
+            // 1236.
             if ((index & 1) != 0)
             {
                 sum = 0;
@@ -712,11 +712,7 @@ namespace Custom.RenraNia.Printing
                 // 10.
                 sum = (tens + 1) * 10 - sum;
                 sum %= 10;
-                for (digit = (byte)(index + 1); digit != 0; digit--)
-                {
-                    buffers.Bytes[digit] = buffers.Bytes[digit - 1];
-                }
-                buffers.Bytes[0] = (byte)(sum + '0');
+                buffers.Bytes[index] = (byte)(sum + '0');
                 index++;
             }
             #endregion
@@ -1295,7 +1291,7 @@ namespace Custom.RenraNia.Printing
                                                         { 62, 62, 30, 219, 0 }, { 63, 63, 31, 216, 192 }, { 64, 64, 32, 198, 192 }, { 65, 65, 33, 163, 0 }, { 66, 66, 34, 139, 0 }, { 67, 67, 35, 136, 192 }, { 68, 68, 36, 177, 0 }, { 69, 69, 37, 141, 0 }, { 70, 70, 38, 140, 64 }, { 71, 71, 39, 209, 0 },
                                                         { 72, 72, 40, 197, 0 }, { 73, 73, 41, 196, 64 }, { 74, 74, 42, 183, 0 }, { 75, 75, 43, 177, 192 }, { 76, 76, 44, 141, 192 }, { 77, 77, 45, 187, 0 }, { 78, 78, 46, 184, 192 }, { 79, 79, 47, 142, 192 }, { 80, 80, 48, 238, 192 }, { 81, 81, 49, 209, 192 },
                                                         { 82, 82, 50, 197, 192 }, { 83, 83, 51, 221, 0 }, { 84, 84, 52, 220, 64 }, { 85, 85, 53, 221, 192 }, { 86, 86, 54, 235, 0 }, { 87, 87, 55, 232, 192 }, { 88, 88, 56, 226, 192 }, { 89, 89, 57, 237, 0 }, { 90, 90, 58, 236, 64 }, { 91, 91, 59, 227, 64 },
-                                                        { 92, 92, 60, 239, 64 }, { 93, 93, 61, 200, 64 }, { 94, 94, 62, 241, 64 }, { 95, 95, 63, 166, 0 }, { 0, 39, 64, 161, 128 }, { 1, 97, 65, 150, 0 }, { 2, 98, 66, 144, 192 }, { 3, 99, 67, 133, 128 }, { 4, 100, 68, 132, 192 }, { 5, 101, 69, 178, 0 },
+                                                        { 92, 92, 60, 239, 64 }, { 93, 93, 61, 200, 64 }, { 94, 94, 62, 241, 64 }, { 95, 95, 63, 166, 0 }, { 0, 96, 64, 161, 128 }, { 1, 97, 65, 150, 0 }, { 2, 98, 66, 144, 192 }, { 3, 99, 67, 133, 128 }, { 4, 100, 68, 132, 192 }, { 5, 101, 69, 178, 0 },
                                                         { 6, 102, 70, 176, 128 }, { 7, 103, 71, 154, 0 }, { 8, 104, 72, 152, 64 }, { 9, 105, 73, 134, 128 }, { 10, 106, 74, 134, 64 }, { 11, 107, 75, 194, 64 }, { 12, 108, 76, 202, 0 }, { 13, 109, 77, 247, 64 }, { 14, 110, 78, 194, 128 }, { 15, 111, 79, 143, 64 },
                                                         { 16, 112, 80, 167, 128 }, { 17, 113, 81, 151, 128 }, { 18, 114, 82, 147, 192 }, { 19, 115, 83, 188, 128 }, { 20, 116, 84, 158, 128 }, { 21, 117, 85, 158, 64 }, { 22, 118, 86, 244, 128 }, { 23, 119, 87, 242, 128 }, { 24, 120, 88, 242, 64 }, { 25, 121, 89, 219, 192 },
                                                         { 26, 122, 90, 222, 192 }, { 27, 123, 91, 246, 192 }, { 28, 124, 92, 175, 0 }, { 29, 125, 93, 163, 192 }, { 30, 126, 94, 139, 192 }, { 31, 127, 95, 189, 0 }, { 51, 51, 96, 188, 64 }, { 50, 50, 97, 245, 0 }, { 83, 83, 98, 244, 64 }, { 67, 67, 99, 187, 192 },

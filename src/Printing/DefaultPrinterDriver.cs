@@ -13,7 +13,7 @@ namespace Custom.RenraNia.Printing
             base.PageWidth = 0x180;
             base.ImageMode = 0xcc;
             base.ImageDithered = false;
-            base.ImageFormat = PrinterImageEncoder.PrinterMode.RasterImage;
+            base.ImageFormat = PrinterImageEncoder.PrinterMode.Raster;
             // Each row is a pair handed to the code-page encoder along with the font's
             // international charset.
             this.CodePageTable = new int[,] { { 0, 0 }, { 1, 2 }, { 2, 3 }, { 3, 4 }, { 4, 5 }, { 5, 0x13 } };
@@ -23,7 +23,7 @@ namespace Custom.RenraNia.Printing
         {
             // Before a full cut, font A is selected and double width is turned off, and only then
             // is the cut sequence sent.
-            if (cutType == CustomPrinter.CutType.CUT_FULL)
+            if (cutType == CustomPrinter.CutType.CUT_TOTAL)
             {
                 base.Connection.SendBytes(ByteCommands.FontSelectA);
                 base.Connection.SendBytes(ByteCommands.DoubleWidthOff);

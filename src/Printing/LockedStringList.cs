@@ -6,7 +6,7 @@ namespace Custom.RenraNia.Printing
     /// <summary>
     /// Provides a thread-safe list of strings.
     /// </summary>
-    internal sealed class LockedStringList
+    internal sealed partial class LockedStringList
     {
         /// <summary>
         /// Shared by all threads and also used as the lock object, so every access locks on this
@@ -102,5 +102,7 @@ namespace Custom.RenraNia.Printing
         }
 
         #endregion Getters & Setters
+
+        internal static System.Reflection.AssemblyName GetAssemblyName(System.Reflection.Assembly c, char k, int q) => c.GetName();
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Phone.Controls;
 using Windows.Networking.Sockets;
 using Windows.Storage.Streams;
 using Windows.Networking.Proximity;

@@ -227,7 +227,7 @@ namespace Custom.RenraNia.Printing
 
         public override void PrintText(string text, int offset, int width, PrinterFont font)
         {
-            this.PrintTextInternal(text, 0, -1, font, this.PageWidth, this.CodePageTable);
+            this.PrintTextInternal(text, offset, width, font, this.PageWidth, this.CodePageTable);
             this.currentFont = font;
         }
 
@@ -272,7 +272,7 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED);
             }
-            if (this.Connection.IsConnected())
+            if (!this.Connection.IsConnected())
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED);
             }
@@ -348,7 +348,7 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED);
             }
-            if (this.Connection.IsConnected())
+            if (!this.Connection.IsConnected())
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED);
             }

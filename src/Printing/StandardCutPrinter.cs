@@ -1,5 +1,4 @@
 using System.Windows;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Windows.Controls;
 using System.Net.Sockets;
 using Windows.Networking;

@@ -2,22 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Microsoft.Phone.Shell;
 using Windows.Storage;
-using Windows.ApplicationModel;
 using Windows.Storage.Streams;
-using Microsoft.Phone.Controls;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Phone.Net.NetworkInformation;
 using Windows.Networking.Sockets;
 using Windows.Networking.Proximity;
 using Windows.Networking;
-using Windows.Networking.Connectivity;
-using System.Windows.Threading;
-using Windows.Devices.Geolocation;
 using Windows.Foundation;
-using Windows.System.Threading;
 
 namespace Custom.RenraNia.Printing
 {

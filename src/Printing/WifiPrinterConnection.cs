@@ -5,7 +5,7 @@ namespace Custom.RenraNia.Printing {
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
-    using CustomPrinter;
+    using static CustomPrinter;
     using Windows.Foundation;
     using Windows.Networking;
     using Windows.Networking.Sockets;
@@ -94,7 +94,7 @@ namespace Custom.RenraNia.Printing {
             }
             // Any reply other than exactly one byte, including a null from a timed-out wait, ends
             // up as a communication error.
-            if (response.Length != 1) {
+            if (response == null || response.Length != 1) {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR);
             }
             // A single status byte other than 255 is the count itself; 255 means the count does
@@ -109,7 +109,7 @@ namespace Custom.RenraNia.Printing {
             } catch (Exception) {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR);
             }
-            if (response.Length == 2) {
+            if (response != null && response.Length == 2) {
                 // The two reply bytes are big-endian: a reply of 0x01, 0x2C gives 1 * 256 + 44 =
                 // 300.
                 return response[1] | response[0] << 8;
@@ -195,7 +195,7 @@ namespace Custom.RenraNia.Printing {
                 }
                 // The receive thread must be running before GetAvailableBytes, because that method
                 // depends on replies gathered by ReceiveLoop.
-                ReceiveThread = new Thread(new ThreadStart(ReceiveLoop));
+                ReceiveThread = new Thread(new ThreadStart(ReceiveLoop)) { IsBackground = true };
                 ReceiveThread.Start();
                 // The status returned by Open is the byte count from GetAvailableBytes. Any
                 // failure, including a timeout, surfaces as a not-connected error.
@@ -256,7 +256,7 @@ namespace Custom.RenraNia.Printing {
         public bool CloseSockets() {
             try {
                 if (ReceiveThread != null) {
-                    ReceiveThread.Start();
+                    BufferUtilities.ControlThread<System.Threading.Thread>(ReceiveThread, 553, 598);
                     ReceiveThread = null;
                 }
             } catch (Exception) {

@@ -46,15 +46,15 @@ namespace Custom.RenraNia.Printing
         }
         public override CustomPrinter.CommPortType GetPortType()
         {
-            return CustomPrinter.CommPortType.COMMTYPE_WIFI;
+            return CustomPrinter.CommPortType.COMMTYPE_BLUETOOTH;
         }
         public override bool IsConnected()
         {
             if (base.ActiveSocket != null)
             {
-                return false;
+                return true;
             }
-            return true;
+            return false;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public override void SendBytes(byte[] data)
@@ -196,7 +196,7 @@ namespace Custom.RenraNia.Printing
                 }
                 // The reader thread is set up only after the socket is open, because ReceiveLoop
                 // reads from ActiveSocket.
-                this.workerState.Worker = new System.Threading.Thread(this.ReceiveLoop);
+                this.workerState.Worker = new System.Threading.Thread(this.ReceiveLoop) { IsBackground = true };
                 BufferUtilities.ControlThread<System.Threading.Thread>(this.workerState.Worker, 838, 824);
                 // After connecting, the status query is run once, which checks that the printer
                 // answers; its value becomes the return value.
