@@ -1,7 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media;
 using Windows.Networking.Sockets;
 using Windows.Storage.Streams;
 
