@@ -47,18 +47,11 @@ namespace Custom.RenraNia.Tests
         }
 
         /// <summary>
-        /// Where part stands in bytes from start on, or -1.
+        /// Where part stands in bytes, or -1.
         /// </summary>
-        public static int IndexOf(byte[] bytes, byte[] part, int start = 0)
+        public static int IndexOf(byte[] bytes, byte[] part)
         {
-            for (int i = start; i <= bytes.Length - part.Length; i++)
-            {
-                if (bytes.AsSpan(i, part.Length).SequenceEqual(part))
-                {
-                    return i;
-                }
-            }
-            return -1;
+            return bytes.AsSpan().IndexOf(part);
         }
 
         public static byte[] Concat(params object[] parts)
