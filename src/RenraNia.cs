@@ -16,7 +16,8 @@ namespace Custom.RenraNia
 
         /// <summary>
         /// Holds the most recently opened connection; each GetPrinterDriver call replaces it, so
-        /// one instance tracks only its last printer.
+        /// one instance tracks only its last printer. Each call opens and hands on its own
+        /// connection, so calls running at once do not swap printers.
         /// </summary>
         private PrinterConnection ws;
 
@@ -53,11 +54,11 @@ namespace Custom.RenraNia
 
         public CustomPrinter GetPrinterDriverWIFI(string printerIpAddr)
         {
-            ws = new WifiPrinterConnection();
+            PrinterConnection connection = ws = new WifiPrinterConnection();
             // Port 9100 is used when no port is given; the result code from Open goes to the
             // factory unchecked, which decides from it what printer to return.
-            int ret = ws.Open(printerIpAddr, 9100);
-            return PrinterFactory.CreatePrinter(ret, ws);
+            int ret = connection.Open(printerIpAddr, 9100);
+            return PrinterFactory.CreatePrinter(ret, connection);
         }
 
         public Task<CustomPrinter> GetPrinterDriverWIFIAsync(string printerIpAddr)
@@ -68,9 +69,9 @@ namespace Custom.RenraNia
 
         public CustomPrinter GetPrinterDriverWIFI(string printerIpAddr, int printerIpPort)
         {
-            ws = new WifiPrinterConnection();
-            int ret = ws.Open(printerIpAddr, printerIpPort);
-            return PrinterFactory.CreatePrinter(ret, ws);
+            PrinterConnection connection = ws = new WifiPrinterConnection();
+            int ret = connection.Open(printerIpAddr, printerIpPort);
+            return PrinterFactory.CreatePrinter(ret, connection);
         }
 
         public Task<CustomPrinter> GetPrinterDriverWIFIAsync(string printerIpAddr, int printerIpPort)
@@ -91,10 +92,10 @@ namespace Custom.RenraNia
 
         public CustomPrinter GetPrinterDriverBT(PeerInformation btdevice)
         {
-            ws = new WifiPrinterConnection2();
+            PrinterConnection connection = ws = new WifiPrinterConnection2();
             // The connect result code is passed on unchecked, the same way as for a network open.
-            int ret = ws.Connect(btdevice);
-            return PrinterFactory.CreatePrinter(ret, ws);
+            int ret = connection.Connect(btdevice);
+            return PrinterFactory.CreatePrinter(ret, connection);
         }
 
         public Task<CustomPrinter> GetPrinterDriverBTAsync(PeerInformation btdevice)

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Custom.RenraNia.Printing;
 using StandInPrinter;
 using Windows.Networking.Proximity;
 using Xunit;
@@ -127,27 +128,18 @@ namespace Custom.RenraNia.Tests
             listener.Stop();
             AssertRefused(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, () => new RenraNia().GetPrinterDriverWIFI("127.0.0.1", port));
 
+            // This printer answers no model query: the open fails and closes its connection.
+            listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task mute = AnswerModelQueries(listener, (stream, query) => { });
+            AssertRefused(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, () => new RenraNia().GetPrinterDriverWIFI("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+            Assert.True(mute.Wait(5000));
+            listener.Stop();
+
             // This printer answers the first model query and then nothing.
             listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Task silent = Task.Run(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                {
-                    NetworkStream stream = client.GetStream();
-                    byte[] buffer = new byte[256];
-                    int count;
-                    bool answered = false;
-                    while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        if (!answered && count >= 3 && buffer[count - 3] == 29 && buffer[count - 2] == 73 && buffer[count - 1] == 1)
-                        {
-                            stream.WriteByte(95);
-                            answered = true;
-                        }
-                    }
-                }
-            });
+            Task silent = AnswerModelQueries(listener, (stream, query) => { if (query == 0) stream.WriteByte(95); });
             CustomPrinter driver = new RenraNia().GetPrinterDriverWIFI("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
             driver.SetReadTimeout(50);
             AssertRefused(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR, () => driver.GetPrinterId());
@@ -155,6 +147,77 @@ namespace Custom.RenraNia.Tests
             driver.Close();
             listener.Stop();
             Assert.True(silent.Wait(5000));
+        }
+
+        [Fact]
+        public void OpensRunningAtOnceEachGetTheirOwnPrinter()
+        {
+            // This printer is model 153 and answers its first model query a second late, so an
+            // open started after it finishes first.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task slow = AnswerModelQueries(listener, (stream, query) =>
+            {
+                Thread.Sleep(query == 0 ? 1000 : 0);
+                stream.WriteByte(153);
+            });
+            using (Printer printer = new Printer())
+            {
+                printer.Start();
+                RenraNia api = new RenraNia();
+                Task<CustomPrinter> slowOpen = api.GetPrinterDriverWIFIAsync("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                Thread.Sleep(300);
+                CustomPrinter fast = api.GetPrinterDriverWIFIAsync("127.0.0.1", printer.Port).Result;
+                CustomPrinter late = slowOpen.Result;
+                Assert.Equal(95, fast.GetPrinterId());
+                Assert.Equal(153, late.GetPrinterId());
+                fast.Close();
+                late.Close();
+            }
+            listener.Stop();
+            Assert.True(slow.Wait(5000));
+        }
+
+        [Fact]
+        public void ClosingOrReopeningAConnectionEndsItsReceiveThread()
+        {
+            using (Printer printer = new Printer())
+            {
+                printer.Start();
+                WifiPrinterConnection connection = new WifiPrinterConnection();
+                Assert.Equal(95, connection.Open("127.0.0.1", printer.Port));
+                Thread first = connection.ReceiveThread;
+                Assert.Equal(95, connection.Open("127.0.0.1", printer.Port));
+                Assert.True(first.Join(2000));
+                Thread second = connection.ReceiveThread;
+                connection.Disconnect();
+                Assert.True(second.Join(2000));
+            }
+        }
+
+        /// <summary>
+        /// A hand-made printer for one connection: answer is called with the stream and the
+        /// query's number (from 0) for each model query, and the task ends when the client closes.
+        /// </summary>
+        private static Task AnswerModelQueries(TcpListener listener, Action<NetworkStream, int> answer)
+        {
+            return Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    byte[] buffer = new byte[256];
+                    int count;
+                    int query = 0;
+                    while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        if (count >= 3 && buffer[count - 3] == 29 && buffer[count - 2] == 73 && buffer[count - 1] == 1)
+                        {
+                            answer(stream, query++);
+                        }
+                    }
+                }
+            });
         }
 
         [Fact]
@@ -177,6 +240,8 @@ namespace Custom.RenraNia.Tests
                     Assert.NotEqual(-1, PrinterHarness.IndexOf(printer.Received, Encoding.ASCII.GetBytes("over BT")));
                     driver.Close();
                     AssertRefused(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, () => driver.PrintText("x"));
+                    driver.SetWriteTimeout(50);
+                    AssertRefused(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR, () => driver.WriteData(new byte[] { 1 }));
 
                     printer.Stop();
                     AssertRefused(CustomException.ErrorCodes.ERR_INITCOMMUNICATIONERROR, () => api.GetPrinterDriverBT(peer));

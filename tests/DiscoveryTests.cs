@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using StandInPrinter;
 using Xunit;
@@ -22,6 +24,13 @@ namespace Custom.RenraNia.Tests
         [Fact]
         public void NetworkDiscoveryFindsThePrinterThatAnswersWithBothMarkers()
         {
+            // With the local discovery port taken, the request fails in the background and
+            // nothing is found.
+            using (Socket taken = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                taken.Bind(new IPEndPoint(IPAddress.Any, 15001));
+                Assert.Null(new RenraNia().EnumWifiDevices(300));
+            }
             using (Printer printer = new Printer { DiscoveryReply = "model 95 " + Markers })
             {
                 printer.Start();

@@ -28,6 +28,7 @@ namespace Custom.RenraNia.Tests
             using (MemoryStream png = new MemoryStream())
             {
                 new ImageWriter().WritePng(rgb, width, height, ColorComponents.RedGreenBlue, png);
+                png.Position = 0;
                 BitmapImage image = new BitmapImage();
                 image.SetSource(png);
                 return image;
@@ -78,6 +79,9 @@ namespace Custom.RenraNia.Tests
                 Assert.NotEqual(-1, IndexOf(harness.Sent(), Row((608 - 16) / 8, 0xFF)));
                 harness.Driver.PrintImage(HalfBlackRow(), 24, CustomPrinter.ImageScale.IMAGE_SCALE_TO_WIDTH, 32);
                 Assert.NotEqual(-1, IndexOf(harness.Sent(), Row(3, 0xFF, 0xFF)));
+                // A black line as wide as the page, shifted by 8 dots, is cut at the page's end.
+                harness.Driver.PrintImage(MakeImage(608, 1, (x, y) => 0), 8, CustomPrinter.ImageScale.IMAGE_SCALE_NONE, 0);
+                Assert.NotEqual(-1, IndexOf(harness.Sent(), Row(1, Enumerable.Repeat((byte)0xFF, 75).ToArray())));
 
                 // The whole image (PrintImage with no options) fits the 608-dot page: 76 rows, the
                 // first half 304 dots black.
@@ -128,6 +132,8 @@ namespace Custom.RenraNia.Tests
             PacketBuilder row = PrinterImageEncoder.PackRunLength(new BitMatrix(new byte[] { 0xFF, 0xFF, 0xFF, 0x81 }, 1), 0, 608, 0);
             Assert.Equal(Concat(new byte[] { 27, 42, 98 }, "4", new byte[] { 87, 0xFF, 0xFF, 3, 0x81 }), row.ToByteArray());
             Assert.Null(PrinterImageEncoder.PackRunLength(new BitMatrix(new byte[] { 0, 0 }, 1), 0, 608, 0));
+            // Shifted by 8 dots on a 16-dot line, only the first 8 dots of the row fit.
+            Assert.Equal(Concat(new byte[] { 27, 42, 98 }, "2", new byte[] { 87, 0, 0xFF }), PrinterImageEncoder.PackRunLength(new BitMatrix(new byte[] { 0xFF, 0xFF }, 1), 0, 16, 8).ToByteArray());
         }
     }
 }

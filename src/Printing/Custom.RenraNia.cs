@@ -150,9 +150,10 @@ namespace Custom.RenraNia.Printing
             image = new BitmapImage();
             using (MemoryStream stream = new MemoryStream())
             {
-                // JPEG quality is 100. SetSource reads the stream while it is still open, before
-                // the using block disposes it.
+                // JPEG quality is 100. SetSource reads the stream from its position while it is
+                // still open, before the using block disposes it, so it is rewound first.
                 bitmap.SaveJpeg(stream, bitmap.PixelWidth, bitmap.PixelHeight, 0, 100);
+                stream.Seek(0, SeekOrigin.Begin);
                 image.SetSource(stream);
             }
 

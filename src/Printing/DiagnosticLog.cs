@@ -49,28 +49,29 @@ namespace Custom.RenraNia.Printing
 			string text = string.Format(Constants.UTILS_DATEFORMAT_0, DateTime.Now);
 			string text2 = DiagnosticLog._tag + text + entry;
 			bool flag = false;
+			List<string> entries = null;
 			checked
 			{
 				try
 				{
 					// The lock is taken on the list instance itself, so all access must go through
-					// this same object.
-					Monitor.Enter(_entries, ref flag);
+					// this same object, captured in entries in case SetLoggingEnabled replaces it.
+					Monitor.Enter(entries = _entries, ref flag);
 					// The log holds at most 500 entries. Once full, the oldest entry is dropped
 					// for each new one.
-					bool flag2 = _entries.Count >= 500;
+					bool flag2 = entries.Count >= 500;
 					if (flag2)
 					{
-						_entries.RemoveAt(0);
+						entries.RemoveAt(0);
 					}
-					_entries.Add(text2);
+					entries.Add(text2);
 				}
 				finally
 				{
 					bool flag3 = flag;
 					if (flag3)
 					{
-						Monitor.Exit(DiagnosticLog._entries);
+						Monitor.Exit(entries);
 					}
 				}
 			}
@@ -100,10 +101,10 @@ namespace Custom.RenraNia.Printing
 							// The list is captured into entries so that Exit releases exactly the
 							// object Enter locked.
 							Monitor.Enter(entries = _entries, ref flag);
-							string[] array = _entries.ToArray();
+							string[] array = entries.ToArray();
 							// Copying and clearing happen under one lock, so each entry is
 							// returned by only one drain.
-							_entries.RemoveRange(0, _entries.Count);
+							entries.RemoveRange(0, entries.Count);
 							result3 = array;
 						}
 						finally

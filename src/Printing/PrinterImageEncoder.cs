@@ -449,7 +449,8 @@ namespace Custom.RenraNia.Printing
             PacketBuilder result = new PacketBuilder();
             PacketBuilder packed = new PacketBuilder();
             // Bits per row are limited to the image width plus the left offset but never beyond
-            // maxwidth, so a picture shifted by raster cannot overrun the print line.
+            // maxwidth, and the image gets only the bits left after the offset, so a picture
+            // shifted by raster cannot overrun the print line.
             if ((image.RowCount + raster) <= maxwidth)
             {
                 limit = image.RowCount + raster;
@@ -459,9 +460,9 @@ namespace Custom.RenraNia.Printing
                 limit = maxwidth;
             }
             count = image.GetColumnHeight(offsetIndex);
-            if (count > limit)
+            if (count > limit - raster)
             {
-                count = limit;
+                count = limit - raster;
             }
             // A row with no bits returns null; the callers rely on this to skip the row or send an
             // empty one.
@@ -584,9 +585,9 @@ namespace Custom.RenraNia.Printing
                 limit = maxwidth;
             }
             count = image.GetColumnHeight(offsetIndex);
-            if (count > limit)
+            if (count > limit - raster)
             {
-                count = limit;
+                count = limit - raster;
             }
             if (count <= 0)
             {

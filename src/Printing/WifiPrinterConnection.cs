@@ -117,7 +117,7 @@ namespace Custom.RenraNia.Printing {
             throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR);
         }
 
-        private static async void SendDiscoveryRequest(byte[] data) {
+        private static async Task SendDiscoveryRequest(byte[] data) {
             // Only one discovery socket exists at a time. The old one is disposed so local port
             // 15001 is free to bind again.
             if (discoverySocket != null) {
@@ -163,8 +163,8 @@ namespace Custom.RenraNia.Printing {
             discoveredPrinters.Reset();
             holder.text = LockedStringList.ResolveString(3, 1599335134, 4L);
             holder.encoding = new UTF8Encoding();
-            // The broadcast is started on a pool thread and not awaited, so send errors are not
-            // seen here.
+            // The broadcast is started on a pool thread and not awaited, so send errors, such as a
+            // local port already in use, are kept in its task and not seen here.
             Task.Run(new Action(holder.SendEncodedText));
             DateTime start;
             DateTime now = start = DateTime.Now;
@@ -201,6 +201,7 @@ namespace Custom.RenraNia.Printing {
                 // failure, including a timeout, surfaces as a not-connected error.
                 status = this.GetAvailableBytes();
             } catch (Exception) {
+                this.CloseSockets();
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033973, 12L, 5, null));
             }
             return status;
@@ -247,7 +248,9 @@ namespace Custom.RenraNia.Printing {
                 }
             }
             if (status != AsyncStatus.Completed) {
-                // The socket is nulled so that IsConnected reports false after a failed connect.
+                // The socket is released and nulled so that IsConnected reports false after a
+                // failed connect.
+                ListenSocket.Dispose();
                 ListenSocket = null;
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033975, 3L, 7, null));
             }
@@ -260,6 +263,9 @@ namespace Custom.RenraNia.Printing {
                     ReceiveThread = null;
                 }
             } catch (Exception) {
+                // Where a thread cannot be aborted, ReceiveLoop ends once it is no longer the
+                // receive thread.
+                ReceiveThread = null;
             }
             if (ListenSocket != null) {
                 try {
@@ -293,7 +299,7 @@ namespace Custom.RenraNia.Printing {
                 writeOperation = ListenSocket.OutputStream.WriteAsync(buffer);
                 writeOperation.Completed = OnWriteCompleted;
             } catch (Exception) {
-                writeOperation.Close();
+                writeOperation?.Close();
             }
             AsyncStatus status;
             DateTime start = DateTime.Now;
@@ -329,10 +335,10 @@ namespace Custom.RenraNia.Printing {
         }
 
         private void ReceiveLoop() {
-            while (true) {
+            while (ReceiveThread == Thread.CurrentThread) {
                 try {
                     // Read failures and null chunks are swallowed here so the loop keeps running
-                    // for the life of the thread.
+                    // until CloseSockets drops this thread.
                     receiveState.Store.AppendBytes(ReadChunk());
                 } catch (Exception) {
                 }
@@ -376,9 +382,11 @@ namespace Custom.RenraNia.Printing {
                 readOperation = ListenSocket.InputStream.ReadAsync(state.buffer, (uint) size, InputStreamOptions.Partial);
                 readOperation.Completed = state.OnReadCompleted;
             } catch (Exception) {
+                OpenStatus = AsyncStatus.Error;
             }
-            // This has no timeout. It returns only when OnReadCompleted moves OpenStatus off
-            // Started, so it blocks the receive thread until the read finishes or fails.
+            // This has no timeout. It returns only when OnReadCompleted, or a read that could not
+            // start, moves OpenStatus off Started, so it blocks the receive thread until the read
+            // finishes or fails.
             while (OpenStatus == AsyncStatus.Started) {
                 try {
                     Thread.Sleep(TimeoutSettings.BatchSize);
@@ -419,7 +427,7 @@ namespace Custom.RenraNia.Printing {
             public Encoding encoding;
 
             public void SendEncodedText() {
-                WifiPrinterConnection.SendDiscoveryRequest(encoding.GetBytes(text));
+                _ = WifiPrinterConnection.SendDiscoveryRequest(encoding.GetBytes(text));
             }
         }
 

@@ -204,6 +204,7 @@ namespace Custom.RenraNia.Printing
             }
             catch (System.Exception ex)
             {
+                this.CloseConnection();
                 // Both HRESULTs named above, and any other failure, are rewrapped as an
                 // initialization error with a different message.
                 if (BitMatrix.GetHResult<System.Exception>(ex, 36, '<') == ErrorDeviceNotConnected || BitMatrix.GetHResult<System.Exception>(ex, 150, '\u008E') == ErrorGeneric)
@@ -265,10 +266,11 @@ namespace Custom.RenraNia.Printing
                 {
                 }
             }
-            // A connect that timed out, failed or was cancelled leaves ActiveSocket null, so
-            // callers see the connection as not open.
+            // A connect that timed out, failed or was cancelled releases the socket and leaves
+            // ActiveSocket null, so callers see the connection as not open.
             if (status != AsyncStatus.Completed)
             {
+                base.ActiveSocket.Dispose();
                 base.ActiveSocket = null;
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033972, 1L, 4, null));
             }
@@ -287,6 +289,9 @@ namespace Custom.RenraNia.Printing
             }
             catch (System.Exception)
             {
+                // Where a thread cannot be aborted, ReceiveLoop ends once it is no longer the
+                // worker.
+                this.workerState.Worker = null;
             }
             if (null != base.ActiveSocket)
             {
@@ -335,8 +340,9 @@ namespace Custom.RenraNia.Printing
             }
             catch (System.Exception)
             {
-                // If the write could not be started, writeOperation is still null here.
-                writeOperation.Close();
+                // If the write could not be started, writeOperation is still null here, and the
+                // wait below ends in a communication error.
+                writeOperation?.Close();
             }
             start = now = ApiHelpers.GetTimestamp(618, 631);
             while (true)
@@ -385,11 +391,11 @@ namespace Custom.RenraNia.Printing
         }
         /// <summary>
         /// This runs on the background worker and keeps moving socket data into receiveBuffer;
-        /// errors are ignored and reading goes on.
+        /// errors are ignored and reading goes on until CloseConnection drops the worker.
         /// </summary>
         private void ReceiveLoop()
         {
-            while (true)
+            while (this.workerState.Worker == System.Threading.Thread.CurrentThread)
             {
                 try
                 {
@@ -468,8 +474,10 @@ namespace Custom.RenraNia.Printing
             }
             catch (System.Exception)
             {
+                this.WriteStatus = AsyncStatus.Error;
             }
-            // This wait has no timeout of its own and lasts until the read finishes.
+            // This wait has no timeout of its own and lasts until the read finishes or cannot
+            // start.
             while (this.WriteStatus == AsyncStatus.Started)
             {
                 try
