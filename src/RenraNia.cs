@@ -82,7 +82,7 @@ namespace Custom.RenraNia
 
         public PeerInformation[] EnumBTDevices()
         {
-            return WifiPrinterConnection2.FindPeers();
+            return BluetoothPrinterConnection.FindPeers();
         }
 
         public Task<PeerInformation[]> EnumBTDevicesAsync()
@@ -92,7 +92,7 @@ namespace Custom.RenraNia
 
         public CustomPrinter GetPrinterDriverBT(PeerInformation btdevice)
         {
-            PrinterConnection connection = ws = new WifiPrinterConnection2();
+            PrinterConnection connection = ws = new BluetoothPrinterConnection();
             // The connect result code is passed on unchecked, the same way as for a network open.
             int ret = connection.Connect(btdevice);
             return PrinterFactory.CreatePrinter(ret, connection);

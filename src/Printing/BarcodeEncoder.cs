@@ -106,9 +106,9 @@ namespace Custom.RenraNia.Printing
             BitmapImage image;
 
             textBlock = new TextBlock();
-            WifiPrinterConnection2.SetTextAlignment<TextBlock>(textBlock, TextAlignment.Left, 119, 76);
+            BluetoothPrinterConnection.SetTextAlignment<TextBlock>(textBlock, TextAlignment.Left, 119, 76);
             PacketBuilder.SetTextForeground<TextBlock, Brush>(textBlock, new SolidColorBrush(ApiHelpers.GetColor('ˊ', 682)), 1012, 977);
-            WifiPrinterConnection2.SetText<string, TextBlock>(textBlock, PrinterConnection.ConcatStrings<string, string, string>(LockedStringList.ResolveString(1, 1599335145, 7L), text, LockedStringList.ResolveString(0, 1599335144, 9L), 865, 889), 'ˣ', '˶');
+            BluetoothPrinterConnection.SetText<string, TextBlock>(textBlock, PrinterConnection.ConcatStrings<string, string, string>(LockedStringList.ResolveString(1, 1599335145, 7L), text, LockedStringList.ResolveString(0, 1599335144, 9L), 865, 889), 'ˣ', '˶');
             SetFontWeight<TextBlock>(textBlock, BitMatrix.SelectBoldWeight(1017, 1009), 'Ȱ', 550);
 
             // Font size grows one point at a time until the measured size exceeds two thirds of
@@ -121,9 +121,9 @@ namespace Custom.RenraNia.Printing
                 FontCommands.SetFontSize<TextBlock>(textBlock, fontSize - 1, 903, 'Ϋ');
                 break;
             }
-            WifiPrinterConnection2.SetTextAlignment<TextBlock>(textBlock, TextAlignment.Center, 400, 427);
+            BluetoothPrinterConnection.SetTextAlignment<TextBlock>(textBlock, TextAlignment.Center, 400, 427);
             ApiHelpers.SetHorizontalAlignment<FrameworkElement>(textBlock, HorizontalAlignment.Center, 273, 358);
-            WifiPrinterConnection2.SetVerticalAlignment<FrameworkElement>(textBlock, VerticalAlignment.Center, 456, 'Ƅ');
+            BluetoothPrinterConnection.SetVerticalAlignment<FrameworkElement>(textBlock, VerticalAlignment.Center, 456, 'Ƅ');
             // The width is set to the full bitmap width after sizing, so centre alignment places
             // the text in the middle of the image.
             BitMatrix.SetElementWidth<FrameworkElement>(textBlock, width, 226, 254);

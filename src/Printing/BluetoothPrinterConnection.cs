@@ -9,7 +9,7 @@ using Windows.Networking.Sockets;
 using Windows.Storage.Streams;
 namespace Custom.RenraNia.Printing
 {
-    internal sealed class WifiPrinterConnection2 : PrinterConnection
+    internal sealed class BluetoothPrinterConnection : PrinterConnection
     {
         private const int ErrorDeviceNotConnected = -2147023729;
         private const int ErrorGeneric = -2146233088;
@@ -20,7 +20,7 @@ namespace Custom.RenraNia.Printing
         static System.Func<System.Threading.Tasks.Task<Windows.Networking.Proximity.PeerInformation[]>> findPeersFactory;
         private PrinterConnection.WorkerState workerState;
         private SyncByteBuffer receiveBuffer = new SyncByteBuffer();
-        public WifiPrinterConnection2()
+        public BluetoothPrinterConnection()
             : base()
         {
         }
@@ -28,7 +28,7 @@ namespace Custom.RenraNia.Printing
         /// The finalizer closes the connection, so a socket that was never disconnected still gets
         /// released.
         /// </summary>
-        ~WifiPrinterConnection2()
+        ~BluetoothPrinterConnection()
         {
             this.CloseConnection();
         }
