@@ -94,7 +94,7 @@ namespace Custom.RenraNia.Printing
                 // The receive buffer is cleared between these two writes, so any reply to the
                 // first command is dropped and only the reply to the second is read.
                 this.ClearBuffers();
-                this.Write(ByteCommands.PartialCut);
+                this.Write(ByteCommands.ModelQuery);
                 response = WaitForData();
             }
             catch (System.Exception)
@@ -116,7 +116,7 @@ namespace Custom.RenraNia.Printing
             try
             {
                 this.ClearBuffers();
-                this.Write(ByteCommands.FullCut);
+                this.Write(ByteCommands.LongModelQuery);
 
                 response = WaitForData();
             }

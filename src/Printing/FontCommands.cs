@@ -8,10 +8,10 @@ namespace Custom.RenraNia.Printing
     sealed class FontCommands
     {
         /// <summary>
-        /// Builds one command packet from the font settings. A secondary value of -1 leaves out the
-        /// second two-byte field.
+        /// Builds one command packet from the font settings, the left offset and the print width. A
+        /// width of -1 leaves out the width command.
         /// </summary>
-        public static byte[] BuildFontCommand(PrinterFont font, int primaryValue, int secondaryValue)
+        public static byte[] BuildFontCommand(PrinterFont font, int offset, int width)
         {
             byte[] widthBits = { 0x00, 0x10, 0x20, 0x30, 0x40, 0x50, 0x60, 0x70 };
             byte[] heightBits = { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07 };
@@ -42,9 +42,9 @@ namespace Custom.RenraNia.Printing
                 DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), ApiHelpers.DecodeString(903870181, 3, 14));
             }
 
-            packet.WriteBytes(ByteCommands.EmphasisOn);
+            packet.WriteBytes(ByteCommands.PrintModePrefix);
             packet.WriteLowByte(style);
-            packet.WriteBytes(ByteCommands.FontSelectB);
+            packet.WriteBytes(ByteCommands.JustificationPrefix);
 
             // The justification enum value is written as a raw byte, so the enum's numbering must
             // match what the printer expects.
@@ -55,28 +55,28 @@ namespace Custom.RenraNia.Printing
 
             DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), DeepSeaObfuscator.ObfuscateAssemblyAttribute.JoinValues<object, object>(ApiHelpers.DecodeString(903869969, 4, 5), (object)size, 948, 'Ν'));
 
-            packet.WriteBytes(ByteCommands.DoubleWidthOn);
+            packet.WriteBytes(ByteCommands.CharacterSizePrefix);
             packet.WriteLowByte(size);
 
             // Split into little-endian low and high bytes; 300 gives 0x2C then 0x01. The high byte
             // holds only bits 8..15 when the value is below 65536.
-            int primaryLow = primaryValue & 0xff,
-                primaryHigh = primaryValue >> 8;
+            int offsetLow = offset & 0xff,
+                offsetHigh = offset >> 8;
 
-            packet.WriteBytes(ByteCommands.ReverseOn);
-            packet.WriteLowByte(primaryLow);
-            packet.WriteLowByte(primaryHigh);
+            packet.WriteBytes(ByteCommands.LeftMarginPrefix);
+            packet.WriteLowByte(offsetLow);
+            packet.WriteLowByte(offsetHigh);
 
-            // -1 marks that there is no second value; any other value, including a negative one,
+            // -1 marks that there is no width; any other value, including a negative one,
             // is written.
-            if (secondaryValue != -1)
+            if (width != -1)
             {
-                int secondaryLow = secondaryValue & 0xff,
-                    secondaryHigh = secondaryValue >> 8;
+                int widthLow = width & 0xff,
+                    widthHigh = width >> 8;
 
-                packet.WriteBytes(ByteCommands.ReverseOff);
-                packet.WriteLowByte(secondaryLow);
-                packet.WriteLowByte(secondaryHigh);
+                packet.WriteBytes(ByteCommands.PrintAreaWidthPrefix);
+                packet.WriteLowByte(widthLow);
+                packet.WriteLowByte(widthHigh);
             }
 
             return packet.ToByteArray();

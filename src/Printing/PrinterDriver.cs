@@ -80,7 +80,7 @@ namespace Custom.RenraNia.Printing
             // The buffer is cleared before the query so stale bytes are not read as the reply. It
             // is cleared again afterwards so leftover bytes do not end up in the next reply.
             this.ClearReadBuffer();
-            buffer = this.SendCommand(ByteCommands.FeedLines, 4);
+            buffer = this.SendCommand(ByteCommands.FirmwareVersionQuery, 4);
             this.ClearReadBuffer();
             return ApiHelpers.GetEncoding(865, '\u0347').GetString(buffer, 0, buffer.Length);
         }
@@ -94,7 +94,7 @@ namespace Custom.RenraNia.Printing
         {
             byte[] buffer;
             this.ClearReadBuffer();
-            buffer = this.SendCommand(ByteCommands.SpeedCommand, 6);
+            buffer = this.SendCommand(ByteCommands.FullStatusQuery, 6);
             this.ClearReadBuffer();
             // Only a reply of exactly six bytes is accepted; a null or shorter reply throws a
             // communication error. Bytes 2 to 5 form the status word that is returned, and all six

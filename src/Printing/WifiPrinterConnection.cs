@@ -87,7 +87,7 @@ namespace Custom.RenraNia.Printing {
                 // The receive store is cleared after the first command is sent, so the next
                 // WaitForData returns the reply to the command that follows.
                 this.ClearBuffers();
-                this.Write(ByteCommands.PartialCut);
+                this.Write(ByteCommands.ModelQuery);
                 response = this.WaitForData();
             } catch (Exception) {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR);
@@ -104,7 +104,7 @@ namespace Custom.RenraNia.Printing {
             }
             try {
                 this.ClearBuffers();
-                this.Write(ByteCommands.FullCut);
+                this.Write(ByteCommands.LongModelQuery);
                 response = this.WaitForData();
             } catch (Exception) {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR);
