@@ -245,9 +245,9 @@ namespace Custom.RenraNia.Printing
                 }
                 now = ApiHelpers.GetTimestamp(650, 663);
                 // The connect attempt is polled instead of awaited, and it is given up once
-                // WriteTimeout milliseconds have passed.
+                // ConnectTimeout milliseconds have passed.
                 System.TimeSpan elapsed = ApiHelpers.GetElapsed(ref now, start, 518, 520);
-                if (PacketBuilder.GetTotalMilliseconds(ref elapsed, 327, 'Ş') >= base.WriteTimeout)
+                if (PacketBuilder.GetTotalMilliseconds(ref elapsed, 327, 'Ş') >= base.ConnectTimeout)
                 {
                     try
                     {
@@ -361,9 +361,9 @@ namespace Custom.RenraNia.Printing
                 }
                 now = ApiHelpers.GetTimestamp(776, 789);
                 System.TimeSpan elapsed = ApiHelpers.GetElapsed(ref now, start, 548, 554);
-                // Writes are bounded by ReadTimeout, not WriteTimeout. On timeout the operation is
-                // closed and the status left as Started, which raises a communication error.
-                if (PacketBuilder.GetTotalMilliseconds(ref elapsed, 520, 'ȑ') >= base.ReadTimeout)
+                // Writes are bounded by WriteTimeout. On timeout the operation is closed and the
+                // status left as Started, which raises a communication error.
+                if (PacketBuilder.GetTotalMilliseconds(ref elapsed, 520, 'ȑ') >= base.WriteTimeout)
                 {
                     try
                     {
@@ -422,9 +422,9 @@ namespace Custom.RenraNia.Printing
                 }
                 now = ApiHelpers.GetTimestamp(577, 604);
                 elapsed = ApiHelpers.GetElapsed(ref now, start, 432, 446);
-                // Waiting for a reply is bounded by ConnectTimeout; once it passes, null is
+                // Waiting for a reply is bounded by ReadTimeout; once it passes, null is
                 // returned rather than an exception.
-                if (PacketBuilder.GetTotalMilliseconds(ref elapsed, 413, 'Ƅ') >= base.ConnectTimeout)
+                if (PacketBuilder.GetTotalMilliseconds(ref elapsed, 413, 'Ƅ') >= base.ReadTimeout)
                 {
                     return null;
                 }

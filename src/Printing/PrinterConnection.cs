@@ -36,11 +36,11 @@ namespace Custom.RenraNia.Printing
 			internal Thread Worker;
 		}
 
-		public int ConnectTimeout = TimeoutSettings.ShortDelay;
+		public int ReadTimeout = TimeoutSettings.ShortDelay;
 
-		public int ReadTimeout = TimeoutSettings.TickDelay;
+		public int WriteTimeout = TimeoutSettings.TickDelay;
 
-		public int WriteTimeout = TimeoutSettings.ResponseTimeout;
+		public int ConnectTimeout = TimeoutSettings.ResponseTimeout;
 
 		internal StreamSocket ActiveSocket;
 

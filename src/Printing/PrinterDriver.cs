@@ -138,7 +138,7 @@ namespace Custom.RenraNia.Printing
 
         public override long GetReadTimeout()
         {
-            return this.Connection.ConnectTimeout;
+            return this.Connection.ReadTimeout;
         }
 
         public override void SetReadTimeout(int timeout)
@@ -148,12 +148,12 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_WRONGPARAMETERVALUE);
             }
-            this.Connection.ConnectTimeout = timeout;
+            this.Connection.ReadTimeout = timeout;
         }
 
         public override long GetWriteTimeout()
         {
-            return this.Connection.ReadTimeout;
+            return this.Connection.WriteTimeout;
         }
 
         public override void SetWriteTimeout(int timeout)
@@ -163,7 +163,7 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_WRONGPARAMETERVALUE);
             }
-            this.Connection.ReadTimeout = timeout;
+            this.Connection.WriteTimeout = timeout;
         }
 
         public override void ClearReadBuffer()

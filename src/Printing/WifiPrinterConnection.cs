@@ -233,9 +233,9 @@ namespace Custom.RenraNia.Printing {
                 }
                 DateTime now = DateTime.Now;
                 TimeSpan elapsed = now - start;
-                // The connect attempt is bounded by WriteTimeout. On timeout the status stays
+                // The connect attempt is bounded by ConnectTimeout. On timeout the status stays
                 // Started, so the check below treats it as a failure.
-                if (elapsed.TotalMilliseconds >= this.WriteTimeout) {
+                if (elapsed.TotalMilliseconds >= this.ConnectTimeout) {
                     try {
                         connectAction.Close();
                     } catch (Exception) {
@@ -314,9 +314,9 @@ namespace Custom.RenraNia.Printing {
                 }
                 DateTime now = DateTime.Now;
                 TimeSpan elapsed = now - start;
-                // The write is bounded by ReadTimeout. Anything other than Completed within that
+                // The write is bounded by WriteTimeout. Anything other than Completed within that
                 // time throws a communication error.
-                if (elapsed.TotalMilliseconds >= this.ReadTimeout) {
+                if (elapsed.TotalMilliseconds >= this.WriteTimeout) {
                     try {
                         writeOperation.Close();
                     } catch (Exception) {
@@ -355,9 +355,9 @@ namespace Custom.RenraNia.Printing {
                 }
                 DateTime now = DateTime.Now;
                 TimeSpan elapsed = now - start;
-                // The wait is bounded by ConnectTimeout and returns null when nothing arrives,
+                // The wait is bounded by ReadTimeout and returns null when nothing arrives,
                 // with the store polled every BatchSize milliseconds.
-                if (elapsed.TotalMilliseconds >= this.ConnectTimeout) {
+                if (elapsed.TotalMilliseconds >= this.ReadTimeout) {
                     return null;
                 }
                 try {
