@@ -330,10 +330,10 @@ namespace Custom.RenraNia.Printing
             {
                 // Marked as started before the write begins, so the poll loop waits until the
                 // handler reports a final status.
-                this.ReadStatus = AsyncStatus.Started;
+                this.WriteStatus = AsyncStatus.Started;
                 buffer = BufferUtilities.ToBuffer(chunk);
                 writeOperation = BitMatrix.GetOutputStream<StreamSocket>(base.ActiveSocket, '0', '8').WriteAsync(buffer);
-                // The completion handler stores the final status in ReadStatus, which the loop
+                // The completion handler stores the final status in WriteStatus, which the loop
                 // below polls; the write path and the read path keep their state in separate
                 // fields.
                 writeOperation.Completed = new AsyncOperationWithProgressCompletedHandler<uint, uint>(this.OnWriteCompleted);
@@ -347,7 +347,7 @@ namespace Custom.RenraNia.Printing
             start = now = ApiHelpers.GetTimestamp(618, 631);
             while (true)
             {
-                status = this.ReadStatus;
+                status = this.WriteStatus;
                 if (status == AsyncStatus.Completed || status == AsyncStatus.Error || status == AsyncStatus.Canceled)
                 {
                     try
@@ -450,9 +450,9 @@ namespace Custom.RenraNia.Printing
             {
                 // Set before the read starts; the completion lambda replaces it with the final
                 // status, and the wait below ends only then.
-                this.WriteStatus = AsyncStatus.Started;
+                this.ReadStatus = AsyncStatus.Started;
                 readOperation = DeepSeaObfuscator.ObfuscateAssemblyAttribute.GetInputStream<StreamSocket>(base.ActiveSocket, 735, '˞').ReadAsync(readBuffer, (uint)size, InputStreamOptions.Partial);
-                // The bytes are copied out of readBuffer inside the callback, before WriteStatus
+                // The bytes are copied out of readBuffer inside the callback, before ReadStatus
                 // changes, so data is filled in before the waiting loop can return it.
                 readOperation.Completed = (operation, status) =>
                 {
@@ -469,16 +469,16 @@ namespace Custom.RenraNia.Printing
                             }
                         }
                     }
-                    this.WriteStatus = status;
+                    this.ReadStatus = status;
                 };
             }
             catch (System.Exception)
             {
-                this.WriteStatus = AsyncStatus.Error;
+                this.ReadStatus = AsyncStatus.Error;
             }
             // This wait has no timeout of its own and lasts until the read finishes or cannot
             // start.
-            while (this.WriteStatus == AsyncStatus.Started)
+            while (this.ReadStatus == AsyncStatus.Started)
             {
                 try
                 {
@@ -527,7 +527,7 @@ namespace Custom.RenraNia.Printing
         }
         private void OnWriteCompleted(IAsyncOperationWithProgress<uint, uint> operation, AsyncStatus status)
         {
-            this.ReadStatus = status;
+            this.WriteStatus = status;
         }
         [global::System.Security.SecuritySafeCriticalAttribute]
         internal static void SetTextAlignment<T0>(T0 textBlock, System.Windows.TextAlignment alignment, short key, short check)

@@ -48,10 +48,6 @@ namespace Custom.RenraNia.Printing
 
 		internal AsyncStatus WriteStatus;
 
-		internal StreamSocket ListenSocket;
-
-		internal AsyncStatus OpenStatus;
-
 		internal Thread ReceiveThread;
 
 		public virtual void Disconnect()

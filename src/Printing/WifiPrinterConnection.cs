@@ -47,7 +47,7 @@ namespace Custom.RenraNia.Printing {
         /// This checks only that a socket object exists, not that the link is still up.
         /// </summary>
         public override bool IsConnected() {
-            if (ListenSocket != null) {
+            if (ActiveSocket != null) {
                 return true;
             }
             return false;
@@ -79,7 +79,7 @@ namespace Custom.RenraNia.Printing {
         [MethodImpl(MethodImplOptions.Synchronized)]
         public override int GetAvailableBytes() {
             byte[] response;
-            if (ListenSocket == null) {
+            if (ActiveSocket == null) {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED);
             }
             try {
@@ -190,7 +190,7 @@ namespace Custom.RenraNia.Printing {
                 // instance.
                 this.CloseSockets();
                 ConnectSocket(address, port);
-                if (ListenSocket == null) {
+                if (ActiveSocket == null) {
                     throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033972, 3L, 4, null));
                 }
                 // The receive thread must be running before GetAvailableBytes, because that method
@@ -211,12 +211,12 @@ namespace Custom.RenraNia.Printing {
             HostName host = null;
             IAsyncAction connectAction = null;
             try {
-                ListenSocket = new StreamSocket();
-                ListenSocket.Control.KeepAlive = true;
-                ListenSocket.Control.NoDelay = false;
-                ListenSocket.Control.OutboundBufferSizeInBytes = 256;
+                ActiveSocket = new StreamSocket();
+                ActiveSocket.Control.KeepAlive = true;
+                ActiveSocket.Control.NoDelay = false;
+                ActiveSocket.Control.OutboundBufferSizeInBytes = 256;
                 host = new HostName(address);
-                connectAction = ListenSocket.ConnectAsync(host, port.ToString());
+                connectAction = ActiveSocket.ConnectAsync(host, port.ToString());
             } catch (Exception) {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033971, 3L, 3, null));
             }
@@ -250,8 +250,8 @@ namespace Custom.RenraNia.Printing {
             if (status != AsyncStatus.Completed) {
                 // The socket is released and nulled so that IsConnected reports false after a
                 // failed connect.
-                ListenSocket.Dispose();
-                ListenSocket = null;
+                ActiveSocket.Dispose();
+                ActiveSocket = null;
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033975, 3L, 7, null));
             }
         }
@@ -267,12 +267,12 @@ namespace Custom.RenraNia.Printing {
                 // receive thread.
                 ReceiveThread = null;
             }
-            if (ListenSocket != null) {
+            if (ActiveSocket != null) {
                 try {
-                    ((IDisposable) ListenSocket.InputStream).Dispose();
-                    ((IDisposable) ListenSocket.OutputStream).Dispose();
-                    ListenSocket.Dispose();
-                    ListenSocket = null;
+                    ((IDisposable) ActiveSocket.InputStream).Dispose();
+                    ((IDisposable) ActiveSocket.OutputStream).Dispose();
+                    ActiveSocket.Dispose();
+                    ActiveSocket = null;
                 } catch (Exception) {
                 }
             }
@@ -296,7 +296,7 @@ namespace Custom.RenraNia.Printing {
                 // Completed status left by the previous write.
                 this.writeStatus = AsyncStatus.Started;
                 IBuffer buffer = BufferUtilities.ToBuffer(chunk);
-                writeOperation = ListenSocket.OutputStream.WriteAsync(buffer);
+                writeOperation = ActiveSocket.OutputStream.WriteAsync(buffer);
                 writeOperation.Completed = OnWriteCompleted;
             } catch (Exception) {
                 writeOperation?.Close();
@@ -378,16 +378,16 @@ namespace Custom.RenraNia.Printing {
             IAsyncOperationWithProgress<IBuffer, uint> readOperation = null;
             state.buffer = new Windows.Storage.Streams.Buffer((uint) size);
             try {
-                OpenStatus = AsyncStatus.Started;
-                readOperation = ListenSocket.InputStream.ReadAsync(state.buffer, (uint) size, InputStreamOptions.Partial);
+                ReadStatus = AsyncStatus.Started;
+                readOperation = ActiveSocket.InputStream.ReadAsync(state.buffer, (uint) size, InputStreamOptions.Partial);
                 readOperation.Completed = state.OnReadCompleted;
             } catch (Exception) {
-                OpenStatus = AsyncStatus.Error;
+                ReadStatus = AsyncStatus.Error;
             }
             // This has no timeout. It returns only when OnReadCompleted, or a read that could not
-            // start, moves OpenStatus off Started, so it blocks the receive thread until the read
+            // start, moves ReadStatus off Started, so it blocks the receive thread until the read
             // finishes or fails.
-            while (OpenStatus == AsyncStatus.Started) {
+            while (ReadStatus == AsyncStatus.Started) {
                 try {
                     Thread.Sleep(TimeoutSettings.BatchSize);
                 } catch (Exception) {
@@ -443,8 +443,8 @@ namespace Custom.RenraNia.Printing {
                     this.result = BufferUtilities.CopyToBytes(this.readBuffer, this.buffer);
                 }
                 // The result is stored before the status changes, so ReadChunk sees the bytes once
-                // OpenStatus leaves Started. A read that does not complete leaves the result null.
-                this.owner.OpenStatus = status;
+                // ReadStatus leaves Started. A read that does not complete leaves the result null.
+                this.owner.ReadStatus = status;
             }
         }
     }
