@@ -80,7 +80,7 @@ namespace Custom.RenraNia.Printing
             return ReadAtLeast(count);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public override int GetAvailableBytes()
+        public override int GetModelCode()
         {
             // A connection has to be open; without one the call fails before anything is written.
             if (base.ActiveSocket == null)
@@ -107,8 +107,8 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR);
             }
-            // A single reply byte other than 255 is itself the count; 255 means the count did not
-            // fit and a second query is needed.
+            // A single reply byte other than 255 is itself the model code; 255 means the code did
+            // not fit and a second query is needed.
             if (response[0] != 255)
             {
                 return response[0];
@@ -128,7 +128,7 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR);
             }
-            // With a 0xFF first reply the count arrives as two bytes, high byte first; bytes 0x01
+            // With a 0xFF first reply the code arrives as two bytes, high byte first; bytes 0x01
             // 0x2C give 256 + 44 = 300.
             return response[1] | response[0] << 8;
         }
@@ -198,9 +198,9 @@ namespace Custom.RenraNia.Printing
                 // reads from ActiveSocket.
                 this.workerState.Worker = new System.Threading.Thread(this.ReceiveLoop) { IsBackground = true };
                 BufferUtilities.ControlThread<System.Threading.Thread>(this.workerState.Worker, 838, 824);
-                // After connecting, the status query is run once, which checks that the printer
+                // After connecting, the model query is run once, which checks that the printer
                 // answers; its value becomes the return value.
-                return this.GetAvailableBytes();
+                return this.GetModelCode();
             }
             catch (System.Exception ex)
             {

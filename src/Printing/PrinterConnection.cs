@@ -89,7 +89,7 @@ namespace Custom.RenraNia.Printing
 			return null;
 		}
 
-		public virtual int GetAvailableBytes()
+		public virtual int GetModelCode()
 		{
 			return 0;
 		}

@@ -71,7 +71,7 @@ namespace Custom.RenraNia.Printing
 
         public override int GetPrinterId()
         {
-            return this.Connection.GetAvailableBytes();
+            return this.Connection.GetModelCode();
         }
 
         public override string GetFirmwareVersion()

@@ -77,7 +77,7 @@ namespace Custom.RenraNia.Printing {
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public override int GetAvailableBytes() {
+        public override int GetModelCode() {
             byte[] response;
             if (ActiveSocket == null) {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED);
@@ -97,7 +97,7 @@ namespace Custom.RenraNia.Printing {
             if (response == null || response.Length != 1) {
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR);
             }
-            // A single status byte other than 255 is the count itself; 255 means the count does
+            // A single reply byte other than 255 is the model code itself; 255 means the code does
             // not fit in one byte, so a second query is made for a two-byte value.
             if (response[0] != 255) {
                 return response[0];
@@ -193,13 +193,13 @@ namespace Custom.RenraNia.Printing {
                 if (ActiveSocket == null) {
                     throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033972, 3L, 4, null));
                 }
-                // The receive thread must be running before GetAvailableBytes, because that method
+                // The receive thread must be running before GetModelCode, because that method
                 // depends on replies gathered by ReceiveLoop.
                 ReceiveThread = new Thread(new ThreadStart(ReceiveLoop)) { IsBackground = true };
                 ReceiveThread.Start();
-                // The status returned by Open is the byte count from GetAvailableBytes. Any
-                // failure, including a timeout, surfaces as a not-connected error.
-                status = this.GetAvailableBytes();
+                // The status returned by Open is the model code from GetModelCode. Any failure,
+                // including a timeout, surfaces as a not-connected error.
+                status = this.GetModelCode();
             } catch (Exception) {
                 this.CloseSockets();
                 throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED, DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033973, 12L, 5, null));
