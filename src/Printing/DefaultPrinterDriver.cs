@@ -2,7 +2,7 @@ namespace Custom.RenraNia.Printing
 {
     internal sealed class DefaultPrinterDriver : PrinterDriver
     {
-        public static int[] StatusMask = new int[] { 0x99 };
+        public static int[] ModelCodes = new int[] { 0x99 };
         public static byte[] CutCommand = new byte[] { 10, 10, 10 };
 
         public DefaultPrinterDriver(PrinterConnection connection) : base(connection)

@@ -32,9 +32,8 @@ namespace Custom.RenraNia.Printing
                 DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), legacyPrinter.GetPrinterName());
                 return legacyPrinter;
             }
-            // The status mask array is used here as a third list of model codes and is checked
-            // last.
-            if (IsModelIn(model, DefaultPrinterDriver.StatusMask))
+            // The default driver's model codes are checked last.
+            if (IsModelIn(model, DefaultPrinterDriver.ModelCodes))
             {
                 CustomPrinter defaultPrinter = new DefaultPrinterDriver(connection);
                 DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), defaultPrinter.GetPrinterName());
@@ -95,7 +94,7 @@ namespace Custom.RenraNia.Printing
         /// The outbound buffer size is changed only when key XOR check equals 102.
         /// </summary>
         [System.Security.SecuritySafeCritical]
-        internal static void PrinterCommandCodes<T0>(T0 control, uint bufferSize, char check, char key) where T0 : Windows.Networking.Sockets.StreamSocketControl
+        internal static void SetOutboundBufferSize<T0>(T0 control, uint bufferSize, char check, char key) where T0 : Windows.Networking.Sockets.StreamSocketControl
         {
             if (((key ^ check) - 102) == 0)
                 ((StreamSocketControl)control).OutboundBufferSizeInBytes = bufferSize;
