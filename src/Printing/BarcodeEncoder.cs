@@ -13,7 +13,7 @@ namespace Custom.RenraNia.Printing
     internal sealed class BarcodeEncoder
     {
         private int moduleWidth;
-        private PrinterConnection.ReadBuffers buffers;
+        private PrinterConnection.EncoderBuffers buffers;
 
         private int ModuleWidth
         {
@@ -30,7 +30,7 @@ namespace Custom.RenraNia.Printing
         /// </summary>
         public BarcodeEncoder()
         {
-            buffers = new PrinterConnection.ReadBuffers();
+            buffers = new PrinterConnection.EncoderBuffers();
             byte[] bytes = new byte[50];
             buffers.Bytes = bytes;
             ushort[] words = new ushort[255];
@@ -380,17 +380,17 @@ namespace Custom.RenraNia.Printing
             }
             // UPC-A is drawn as a 3-module guard, six left digits, a 5-module centre guard, six
             // right digits and a 3-module end guard, which makes 95 modules.
-            if (EmitBits(BarcodeTables.SpacingMask, 3) != 0) return;
+            if (EmitBits(BarcodeTables.UpcEdgeGuard, 3) != 0) return;
             for (index = 0; index < 6; index++)
             {
                 if (EmitBits(BarcodeTables.CodeEPatterns[buffers.Bytes[index] & 15], 7) != 0) break;
             }
-            EmitBits(BarcodeTables.GuardByte, 5);
+            EmitBits(BarcodeTables.UpcCenterGuard, 5);
             for (index = 6; index < 12; index++)
             {
                 if (EmitBits(BarcodeTables.CodeFPatterns[buffers.Bytes[index] & 15], 7) != 0) break;
             }
-            EmitBits(BarcodeTables.SpacingMask, 3);
+            EmitBits(BarcodeTables.UpcEdgeGuard, 3);
         }
 
 
@@ -440,10 +440,10 @@ namespace Custom.RenraNia.Printing
                 throw new CustomException(CustomException.ErrorCodes.ERR_DATABARCODE, ApiHelpers.DecodeString(903870117, 5, 17));
             }
             #endregion
-            if (EmitBits(BarcodeTables.SpacingMask, 3) != 0) return;
+            if (EmitBits(BarcodeTables.UpcEdgeGuard, 3) != 0) return;
             // The parity pattern comes from the number system (bit 0 of the first digit) and the
             // check digit. Its bits 5 down to 0 choose the G or E set for each of the six digits.
-            parity = BarcodeTables.DigitWeights[buffers.Bytes[0] & 1, buffers.Bytes[11] & 15];
+            parity = BarcodeTables.UpcEParity[buffers.Bytes[0] & 1, buffers.Bytes[11] & 15];
             // Zero-suppression cases. Each one keeps the significant manufacturer and item digits,
             // and the last digit records which case applied. The cases are tried in this order, so
             // one with more trailing zeros takes priority.
@@ -497,7 +497,7 @@ namespace Custom.RenraNia.Printing
                 parity <<= 1;
             }
             // UPC-E has no centre guard. Its end guard is 6 modules long.
-            EmitBits(BarcodeTables.GuardChar, 6);
+            EmitBits(BarcodeTables.UpcEEndGuard, 6);
         }
 
         private void EncodeEan13()
@@ -528,7 +528,7 @@ namespace Custom.RenraNia.Printing
             }
             #endregion
             #region Encoding to Barcode
-            if (EmitBits(BarcodeTables.SecondMask, 3) != 0) return;
+            if (EmitBits(BarcodeTables.EanEdgeGuard, 3) != 0) return;
             // The first EAN-13 digit is not drawn. It is encoded only through the A/B parity
             // pattern of the six left digits, taken from ParityMatrix.
             for (index = 1; index < 7; index++)
@@ -539,12 +539,12 @@ namespace Custom.RenraNia.Printing
                 }
                 else if (EmitBits(BarcodeTables.CodeAPatterns[buffers.Bytes[index] & 15], 7) != 0) break;
             }
-            EmitBits(BarcodeTables.FirstMask, 5);
+            EmitBits(BarcodeTables.EanCenterGuard, 5);
             for (index = 7; index < 13; index++)
             {
                 if (EmitBits(BarcodeTables.CodeCPatterns[buffers.Bytes[index] & 15], 7) != 0) break;
             }
-            EmitBits(BarcodeTables.SecondMask, 3);
+            EmitBits(BarcodeTables.EanEdgeGuard, 3);
             #endregion
         }
 
@@ -571,17 +571,17 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_DATABARCODE, ApiHelpers.DecodeString(903870116, 4, 9));
             }
-            if (EmitBits(BarcodeTables.SecondMask, 3) != 0) return;
+            if (EmitBits(BarcodeTables.EanEdgeGuard, 3) != 0) return;
             for (index = 0; index < 4; index++)
             {
                 if (EmitBits(BarcodeTables.CodeAPatterns[buffers.Bytes[index] & 15], 7) != 0) break;
             }
-            EmitBits(BarcodeTables.FirstMask, 5);
+            EmitBits(BarcodeTables.EanCenterGuard, 5);
             for (index = 4; index < 8; index++)
             {
                 if (EmitBits(BarcodeTables.CodeCPatterns[buffers.Bytes[index] & 15], 7) != 0) break;
             }
-            EmitBits(BarcodeTables.SecondMask, 3);
+            EmitBits(BarcodeTables.EanEdgeGuard, 3);
         }
 
         private void EncodeCode39()
@@ -667,7 +667,7 @@ namespace Custom.RenraNia.Printing
             for (index = 0; index < length; index++)
             {
                 // Each Code 39 character is a 16-bit bar pattern indexed from ASCII 32.
-                pattern = BarcodeTables.LookupWords[buffers.Bytes[index] - 32];
+                pattern = BarcodeTables.Code39Patterns[buffers.Bytes[index] - 32];
                 if (EmitBits((byte)(pattern >> 8), 8) != 0) return;
                 if (EmitBits((byte)pattern, 8) != 0) return;
             }
@@ -719,14 +719,14 @@ namespace Custom.RenraNia.Printing
             #endregion
             #region Encode Barcode ITF
             length = index;
-            if (EmitBits(BarcodeTables.TrailingMask, 4) != 0) return;
+            if (EmitBits(BarcodeTables.ItfStart, 4) != 0) return;
             for (index = 0; index < length; index += 2)
             {
                 // Within each pair, the first digit sets the widths of the five bars and the
                 // second digit sets the widths of the five spaces. A set bit means a wide element
                 // of 3 modules, and a clear bit means a narrow element of 1.
-                bars = BarcodeTables.CodeBWeights[buffers.Bytes[index] & 15];
-                spaces = BarcodeTables.CodeBWeights[buffers.Bytes[index + 1] & 15];
+                bars = BarcodeTables.ItfWidths[buffers.Bytes[index] & 15];
+                spaces = BarcodeTables.ItfWidths[buffers.Bytes[index + 1] & 15];
                 for (bit = 0; bit < 5; bit++)
                 {
                     if ((bars & 128) != 0)
@@ -743,7 +743,7 @@ namespace Custom.RenraNia.Printing
                     spaces <<= 1;
                 }
             }
-            EmitBits(BarcodeTables.TerminatorMask, 5);
+            EmitBits(BarcodeTables.ItfStop, 5);
             #endregion
         }
 
@@ -785,11 +785,11 @@ namespace Custom.RenraNia.Printing
                 // total module count, column 2 holds the first 8 bits and column 3 holds the rest.
                 for (entry = 0; entry < 20; entry++)
                 {
-                    if (BarcodeTables.CharacterSets[entry, 0] == buffers.Bytes[index])
+                    if (BarcodeTables.CodabarPatterns[entry, 0] == buffers.Bytes[index])
                         break;
                 }
-                if (EmitBits(BarcodeTables.CharacterSets[entry, 2], 8) != 0) return;
-                if (EmitBits(BarcodeTables.CharacterSets[entry, 3], (byte)(BarcodeTables.CharacterSets[entry, 1] - 8)) != 0) return;
+                if (EmitBits(BarcodeTables.CodabarPatterns[entry, 2], 8) != 0) return;
+                if (EmitBits(BarcodeTables.CodabarPatterns[entry, 3], (byte)(BarcodeTables.CodabarPatterns[entry, 1] - 8)) != 0) return;
             }
             #endregion
         }
@@ -897,7 +897,7 @@ namespace Custom.RenraNia.Printing
             #region Encode Barcode
             end++;
             expanded[end] = 0;
-            if (EmitBits(BarcodeTables.SeparatorByte, 9) == 0)
+            if (EmitBits(BarcodeTables.Code93StartStop, 9) == 0)
             {
                 for (index = 0; index < end; index++)
                 {
@@ -910,7 +910,7 @@ namespace Custom.RenraNia.Printing
                     if (EmitBits(BarcodeTables.Code93Patterns[position, 1], 9) != 0) break;
                 }
             }
-            EmitBits(BarcodeTables.SeparatorByte, 8);
+            EmitBits(BarcodeTables.Code93StartStop, 8);
             EmitBits(64, 2);
             #endregion
             #region Human readable text
@@ -1164,7 +1164,7 @@ namespace Custom.RenraNia.Printing
             for (index = 6; index > 0; index--)
             {
                 factor = number >> 5;
-                symbols[index] = BarcodeTables.Code93Alphabet[(byte)(number - (factor << 5))];
+                symbols[index] = BarcodeTables.Code32Alphabet[(byte)(number - (factor << 5))];
                 number = factor;
             }
             // '*' Stop Char
@@ -1179,7 +1179,7 @@ namespace Custom.RenraNia.Printing
             #region ENCODE BARCODE
             for (index = 0; index < 8; index++)
             {
-                sum = BarcodeTables.LookupWords[symbols[index] - 32];
+                sum = BarcodeTables.Code39Patterns[symbols[index] - 32];
                 if (EmitBits((byte)(sum >> 8), 8) != 0) return;
                 if (EmitBits((byte)sum, 8) != 0) return;
             }
@@ -1244,30 +1244,30 @@ namespace Custom.RenraNia.Printing
             public static byte[] CodeAPatterns = new byte[] { 26, 50, 38, 122, 70, 98, 94, 118, 110, 22 };
             public static byte[] CodeBPatterns = new byte[] { 78, 102, 54, 66, 58, 114, 10, 34, 18, 46 };
             public static byte[] CodeCPatterns = new byte[] { 228, 204, 216, 132, 184, 156, 160, 136, 144, 232 };
-            public static byte FirstMask = 80;
-            public static byte SecondMask = 160;
+            public static byte EanCenterGuard = 80;
+            public static byte EanEdgeGuard = 160;
             /// <summary>
             /// A row for each leading EAN-13 digit: 1 means pattern B, 0 means pattern A, for left
             /// digits 1 to 6.
             /// </summary>
             public static byte[,] ParityMatrix = new byte[,] { { 0, 0, 0, 0, 0, 0 }, { 0, 0, 1, 0, 1, 1 }, { 0, 0, 1, 1, 0, 1 }, { 0, 0, 1, 1, 1, 0 }, { 0, 1, 0, 0, 1, 1 }, { 0, 1, 1, 0, 0, 1 }, { 0, 1, 1, 1, 0, 0 }, { 0, 1, 0, 1, 0, 1 }, { 0, 1, 0, 1, 1, 0 }, { 0, 1, 1, 0, 1, 0 } };
-            public static int[] LookupWords = new int[] { 36538, 0, 0, 0, 34954, 41506, 0, 0, 0, 0, 35770, 35362, 0, 35566, 58042, 34978, 41914, 59566, 47278, 60970, 41902, 59626, 47338, 41710, 59578, 47290, 0, 0, 0, 0, 0, 0, 0, 59950, 47662, 61066, 44590, 60298, 48010, 43246, 59962, 47674, 44602, 60046, 47758, 61090, 44686, 60322, 48034, 43918, 60130, 47842, 44770, 58030, 36526, 58282, 35758, 58090, 36586 };
-            public static byte[,] CharacterSets = new byte[,] { { 48, 12, 168, 224 }, { 49, 12, 174, 32 }, { 50, 12, 162, 224 }, { 51, 12, 226, 160 }, { 52, 12, 186, 32 }, { 53, 12, 234, 32 }, { 54, 12, 138, 224 }, { 55, 12, 139, 160 }, { 56, 12, 142, 160 }, { 57, 12, 232, 160 },
+            public static int[] Code39Patterns = new int[] { 36538, 0, 0, 0, 34954, 41506, 0, 0, 0, 0, 35770, 35362, 0, 35566, 58042, 34978, 41914, 59566, 47278, 60970, 41902, 59626, 47338, 41710, 59578, 47290, 0, 0, 0, 0, 0, 0, 0, 59950, 47662, 61066, 44590, 60298, 48010, 43246, 59962, 47674, 44602, 60046, 47758, 61090, 44686, 60322, 48034, 43918, 60130, 47842, 44770, 58030, 36526, 58282, 35758, 58090, 36586 };
+            public static byte[,] CodabarPatterns = new byte[,] { { 48, 12, 168, 224 }, { 49, 12, 174, 32 }, { 50, 12, 162, 224 }, { 51, 12, 226, 160 }, { 52, 12, 186, 32 }, { 53, 12, 234, 32 }, { 54, 12, 138, 224 }, { 55, 12, 139, 160 }, { 56, 12, 142, 160 }, { 57, 12, 232, 160 },
                                                        { 45, 12, 163, 160 }, { 36, 12, 184, 160 }, { 58, 14, 235, 184 }, { 47, 14, 238, 184 }, { 46, 14, 238, 232 }, { 43, 14, 187, 184 }, { 65, 14, 184, 136 }, { 66, 14, 136, 184 }, { 67, 14, 162, 56 }, { 68, 14, 163, 136 } };
             public static byte[] CodeEPatterns = new byte[] { 26, 50, 38, 122, 70, 98, 94, 118, 110, 22 };
             public static byte[] CodeFPatterns = new byte[] { 228, 204, 216, 132, 184, 156, 160, 136, 144, 232 };
             public static byte[] CodeGPatterns = new byte[] { 78, 102, 54, 66, 58, 114, 10, 34, 18, 46 };
-            public static byte SpacingMask = 160;
-            public static byte GuardByte = 80;
-            public static byte GuardChar = 84;
-            public static byte[,] DigitWeights = new byte[,] { { 56, 52, 50, 49, 44, 38, 35, 42, 41, 37 }, { 7, 11, 13, 14, 19, 25, 28, 21, 22, 26 } };
-            public static byte[] CodeBWeights = new byte[] { 48, 136, 72, 192, 40, 160, 96, 24, 144, 80 };
-            public static byte TrailingMask = 160;
-            public static byte TerminatorMask = 232;
+            public static byte UpcEdgeGuard = 160;
+            public static byte UpcCenterGuard = 80;
+            public static byte UpcEEndGuard = 84;
+            public static byte[,] UpcEParity = new byte[,] { { 56, 52, 50, 49, 44, 38, 35, 42, 41, 37 }, { 7, 11, 13, 14, 19, 25, 28, 21, 22, 26 } };
+            public static byte[] ItfWidths = new byte[] { 48, 136, 72, 192, 40, 160, 96, 24, 144, 80 };
+            public static byte ItfStart = 160;
+            public static byte ItfStop = 232;
             public static byte[,] Code93Patterns = new byte[,] { { 48, 138 }, { 49, 164 }, { 50, 162 }, { 51, 161 }, { 52, 148 }, { 53, 146 }, { 54, 145 }, { 55, 168 }, { 56, 137 }, { 57, 133 }, { 65, 212 }, { 66, 210 }, { 67, 209 }, { 68, 202 }, { 69, 201 }, { 70, 197 }, { 71, 180 }, { 72, 178 }, { 73, 177 }, { 74, 154 },
                                                         { 75, 141 }, { 76, 172 }, { 77, 166 }, { 78, 163 }, { 79, 150 }, { 80, 139 }, { 81, 218 }, { 82, 217 }, { 83, 214 }, { 84, 211 }, { 85, 203 }, { 86, 205 }, { 87, 182 }, { 88, 179 }, { 89, 155 }, { 90, 157 }, { 45, 151 }, { 46, 234 }, { 32, 233 }, { 36, 229 }, { 47, 183 },
                                                         { 43, 187 }, { 37, 215 }, { 241, 147 }, { 242, 237 }, { 243, 235 }, { 244, 153 } };
-            public static byte SeparatorByte = 175;
+            public static byte Code93StartStop = 175;
 
             public static byte[,] ExtendedCharMap = new byte[,] { { 242, 85 }, { 241, 65 }, { 241, 66 }, { 241, 67 }, { 241, 68 }, { 241, 69 }, { 241, 70 }, { 241, 71 }, { 241, 72 }, { 241, 73 },
                                                         { 241, 74 }, { 241, 75 }, { 241, 76 }, { 241, 77 }, { 241, 78 }, { 241, 79 }, { 241, 80 }, { 241, 81 }, { 241, 82 }, { 241, 83 },
@@ -1302,7 +1302,7 @@ namespace Custom.RenraNia.Printing
             public static byte[] StartCodeC = new byte[] { 211, 128 };
             // 0xC7 0x58 
             public static byte[] StopPattern = new byte[] { 199, 88 };
-            public static byte[] Code93Alphabet = new byte[] { 48, 49, 50, 51, 52, 53, 54, 55, 56, 57, 66, 67, 68, 70, 71, 72, 74, 75, 76, 77, 78, 80,
+            public static byte[] Code32Alphabet = new byte[] { 48, 49, 50, 51, 52, 53, 54, 55, 56, 57, 66, 67, 68, 70, 71, 72, 74, 75, 76, 77, 78, 80,
                                                           81, 82, 83, 84, 85, 86, 87, 88, 89, 90 };
         }
         #endregion

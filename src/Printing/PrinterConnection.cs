@@ -16,7 +16,7 @@ namespace Custom.RenraNia.Printing
 	/// </summary>
 	internal class PrinterConnection
 	{
-		internal sealed class ReadBuffers
+		internal sealed class EncoderBuffers
 		{
 			internal byte[] Bytes;
 
