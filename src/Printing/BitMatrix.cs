@@ -49,7 +49,7 @@ namespace Custom.RenraNia.Printing
         /// <summary>
         /// The number of cells in a row, which is the picture's width.
         /// </summary>
-        public int RowCount
+        public int Width
         {
             get { return cells.GetLength(1); }
         }
@@ -67,9 +67,9 @@ namespace Custom.RenraNia.Printing
         /// <summary>
         /// One past the last printed cell of the row, or 0 for a blank row.
         /// </summary>
-        public int GetColumnHeight(int row)
+        public int GetRowLength(int row)
         {
-            for (int x = RowCount; x > 0; x--)
+            for (int x = Width; x > 0; x--)
             {
                 if (cells[row, x - 1] == 0)
                 {

@@ -451,15 +451,15 @@ namespace Custom.RenraNia.Printing
             // Bits per row are limited to the image width plus the left offset but never beyond
             // maxwidth, and the image gets only the bits left after the offset, so a picture
             // shifted by raster cannot overrun the print line.
-            if ((image.RowCount + raster) <= maxwidth)
+            if ((image.Width + raster) <= maxwidth)
             {
-                limit = image.RowCount + raster;
+                limit = image.Width + raster;
             }
             else
             {
                 limit = maxwidth;
             }
-            count = image.GetColumnHeight(offsetIndex);
+            count = image.GetRowLength(offsetIndex);
             if (count > limit - raster)
             {
                 count = limit - raster;
@@ -576,15 +576,15 @@ namespace Custom.RenraNia.Printing
             int limit;
             PacketBuilder result = new PacketBuilder();
             PacketBuilder packed = new PacketBuilder();
-            if ((image.RowCount + raster) <= maxwidth)
+            if ((image.Width + raster) <= maxwidth)
             {
-                limit = image.RowCount + raster;
+                limit = image.Width + raster;
             }
             else
             {
                 limit = maxwidth;
             }
-            count = image.GetColumnHeight(offsetIndex);
+            count = image.GetRowLength(offsetIndex);
             if (count > limit - raster)
             {
                 count = limit - raster;
