@@ -11,7 +11,7 @@ namespace Custom.RenraNia.Printing
             // The page is 384 dots wide (0x180), which is the limit used for text offsets, text
             // widths and barcode widths.
             base.PageWidth = 0x180;
-            base.ImageMode = 0xcc;
+            base.ImageResolution = 0xcc;
             base.ImageDithered = false;
             base.ImageFormat = PrinterImageEncoder.PrinterMode.Raster;
             // Each row is a pair handed to the code-page encoder along with the font's

@@ -24,7 +24,7 @@ namespace Custom.RenraNia.Printing
             PrinterName = LockedStringList.ResolveString(2, 1599335054, 11L);
             // This model prints 576 dots wide, narrower than the 608 used by the standard driver.
             PageWidth = 576;
-            ImageMode = 204;
+            ImageResolution = 204;
             ImageDithered = false;
 
             ImageFormat = PrinterImageEncoder.PrinterMode.Raster;

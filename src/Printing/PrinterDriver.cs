@@ -17,7 +17,7 @@ namespace Custom.RenraNia.Printing
         public string PrinterName = LockedStringList.ResolveString(6, 1599334969, 2L);
         protected PrinterConnection Connection;
         public int PageWidth;
-        public int ImageMode;
+        public int ImageResolution;
         public bool ImageDithered;
         public PrinterImageEncoder.PrinterMode ImageFormat;
         public int[,] CodePageTable;
@@ -358,7 +358,7 @@ namespace Custom.RenraNia.Printing
             }
             // After the image is sent, the loop waits until the printer reports neither spooling
             // nor paper rolling.
-            PrinterImageEncoder.PrintImage(this.Connection, mode, image, this.ImageMode, alignment, scale, width, pageWidth, dithered, -1);
+            PrinterImageEncoder.PrintImage(this.Connection, mode, image, this.ImageResolution, alignment, scale, width, pageWidth, dithered, -1);
             DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), LockedStringList.ResolveString(1, 1599335226, 6L));
             DateTime time3 = ApiHelpers.GetTimestamp(428, 433);
             DateTime time2 = time3;
@@ -423,12 +423,12 @@ namespace Custom.RenraNia.Printing
             // same caption image twice.
             if ((hriType == CustomPrinter.BarcodeHriType.TOP) || (hriType == CustomPrinter.BarcodeHriType.TOPBOTTOM))
             {
-                PrinterImageEncoder.PrintImage(this.Connection, this.ImageFormat, image, this.ImageMode, (int) justification, CustomPrinter.ImageScale.IMAGE_SCALE_NONE, 0, this.PageWidth, this.ImageDithered, 0);
+                PrinterImageEncoder.PrintImage(this.Connection, this.ImageFormat, image, this.ImageResolution, (int) justification, CustomPrinter.ImageScale.IMAGE_SCALE_NONE, 0, this.PageWidth, this.ImageDithered, 0);
             }
-            PrinterImageEncoder.PrintBytes(this.Connection, this.ImageFormat, buffer, this.ImageMode, height, (int) justification, this.PageWidth, this.ImageDithered, 0);
+            PrinterImageEncoder.PrintBytes(this.Connection, this.ImageFormat, buffer, this.ImageResolution, height, (int) justification, this.PageWidth, this.ImageDithered, 0);
             if ((hriType == CustomPrinter.BarcodeHriType.BOTTOM) || (hriType == CustomPrinter.BarcodeHriType.TOPBOTTOM))
             {
-                PrinterImageEncoder.PrintImage(this.Connection, this.ImageFormat, image, this.ImageMode, (int) justification, CustomPrinter.ImageScale.IMAGE_SCALE_NONE, 0, this.PageWidth, this.ImageDithered, 0);
+                PrinterImageEncoder.PrintImage(this.Connection, this.ImageFormat, image, this.ImageResolution, (int) justification, CustomPrinter.ImageScale.IMAGE_SCALE_NONE, 0, this.PageWidth, this.ImageDithered, 0);
             }
             DateTime time3 = ApiHelpers.GetTimestamp(309, 296);
             DateTime time2 = time3;

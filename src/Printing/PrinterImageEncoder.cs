@@ -7,7 +7,7 @@ namespace Custom.RenraNia.Printing
 {
     internal sealed partial class PrinterImageEncoder
     {
-        private static int DefaultFormat = 16;
+        private static int DefaultTopOffset = 16;
         private static int HorizontalPosition = 0;
         private static int FlushThreshold = 204800;
         private static byte[] ResolutionPrefix = new byte[] { 0x1b, 0x2a, 0x74 };
@@ -27,7 +27,7 @@ namespace Custom.RenraNia.Printing
         private static byte[] EmptyRasterRow = new byte[] { 0x1b, 0x2a, 0x62, 0x31, 0x57, 0x00 };
         private static byte[] EndRaster = new byte[] { 0x1b, 0x2a, 0x72, 0x42 };
 
-        public static void PrintImage(PrinterConnection printer, PrinterMode mode, BitmapImage pImage, int alpha, int raster, CustomPrinter.ImageScale imageScale, int width, int maxwidth, bool b_raster_centr, int format = (-1))
+        public static void PrintImage(PrinterConnection printer, PrinterMode mode, BitmapImage pImage, int resolution, int raster, CustomPrinter.ImageScale imageScale, int width, int maxwidth, bool b_raster_centr, int topOffset = (-1))
         {
             if (pImage == null)
             {
@@ -106,11 +106,11 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_WRONGPARAMETERVALUE);
             }
-            // A negative format selects DefaultFormat (16), which becomes the top offset and is
-            // added to the page length.
-            if (format < 0)
+            // A negative top offset selects DefaultTopOffset (16), which is added to the page
+            // length.
+            if (topOffset < 0)
             {
-                format = DefaultFormat;
+                topOffset = DefaultTopOffset;
             }
             int pictureWidth = 0;
             int height = pImage.PixelHeight;
@@ -157,17 +157,17 @@ namespace Custom.RenraNia.Printing
             if (mode == PrinterMode.Raster)
             {
                 DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), LockedStringList.ResolveString(2, 1599334448, 3L));
-                EmitRasterRows(printer, imageBytes, alpha, raster, height, maxwidth, b_raster_centr, format);
+                EmitRasterRows(printer, imageBytes, resolution, raster, height, maxwidth, b_raster_centr, topOffset);
             }
             else if (mode == PrinterMode.Compressed)
             {
                 DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033886, 1L, 4, null));
-                EmitPackedRaster(printer, imageBytes, alpha, raster, height, maxwidth, b_raster_centr, format);
+                EmitPackedRaster(printer, imageBytes, resolution, raster, height, maxwidth, b_raster_centr, topOffset);
             }
             DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), ApiHelpers.DecodeString(903870240, 0, 2));
         }
 
-        public static void PrintBytes(PrinterConnection printer, PrinterMode mode, byte[] pImage, int alpha, int height, int raster, int maxwidth, bool b_raster_centr, int format = (-1))
+        public static void PrintBytes(PrinterConnection printer, PrinterMode mode, byte[] pImage, int resolution, int height, int raster, int maxwidth, bool b_raster_centr, int topOffset = (-1))
         {
             if (raster == 0)
             {
@@ -189,9 +189,9 @@ namespace Custom.RenraNia.Printing
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_WRONGPARAMETERVALUE);
             }
-            if (format < 0)
+            if (topOffset < 0)
             {
-                format = DefaultFormat;
+                topOffset = DefaultTopOffset;
             }
             DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), ApiHelpers.DecodeString(903870262, 6, 17) + raster);
             // The raw bytes are wrapped with the given height and are not dithered or scaled.
@@ -201,25 +201,25 @@ namespace Custom.RenraNia.Printing
             if (mode == PrinterMode.Raster)
             {
                 DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), LockedStringList.ResolveString(3, 1599334449, 11L));
-                EmitRasterRows(printer, imageBytes, alpha, raster, height, maxwidth, b_raster_centr, format);
+                EmitRasterRows(printer, imageBytes, resolution, raster, height, maxwidth, b_raster_centr, topOffset);
             }
             else if (mode == PrinterMode.Compressed)
             {
                 DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033884, 14L, 6, null));
-                EmitPackedRaster(printer, imageBytes, alpha, raster, height, maxwidth, b_raster_centr, format);
+                EmitPackedRaster(printer, imageBytes, resolution, raster, height, maxwidth, b_raster_centr, topOffset);
             }
             DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), ApiHelpers.DecodeString(903870244, 4, 21));
         }
 
-        public static void EmitPackedRaster(PrinterConnection printer, BitMatrix pImage, int alpha, int raster, int height, int maxwidth, bool blsTwoPhaseAlgo, int format)
+        public static void EmitPackedRaster(PrinterConnection printer, BitMatrix pImage, int resolution, int raster, int height, int maxwidth, bool blsTwoPhaseAlgo, int topOffset)
         {
             PacketBuilder stream = new PacketBuilder();
             // The page length covers the image rows plus the top offset, for example 400 rows with
-            // format 16 gives 416.
-            int pageLength = height + format;
+            // a top offset of 16 gives 416.
+            int pageLength = height + topOffset;
             stream.WriteBytes(ByteCommands.SelfTest);
             stream.WriteBytes(ResolutionPrefix);
-            stream.WriteNumberText(alpha);
+            stream.WriteNumberText(resolution);
             stream.WriteBytes(ResolutionSuffix);
             stream.WriteBytes(PageLengthPrefix);
             stream.WriteNumberText(pageLength);
@@ -234,7 +234,7 @@ namespace Custom.RenraNia.Printing
             }
             stream.WriteBytes(CompressedMode);
             stream.WriteBytes(VerticalPositionPrefix);
-            stream.WriteNumberText(format);
+            stream.WriteNumberText(topOffset);
             stream.WriteBytes(VerticalPositionSuffix);
             stream.WriteBytes(HorizontalPositionPrefix);
             stream.WriteNumberText(HorizontalPosition);
@@ -255,9 +255,9 @@ namespace Custom.RenraNia.Printing
                 if (skippedRows != 0)
                 {
                     stream.WriteBytes(VerticalPositionPrefix);
-                    // The absolute row is offsetIndex plus the top offset format, matching the
+                    // The absolute row is offsetIndex plus the top offset, matching the
                     // first vertical position written before the loop.
-                    stream.WriteNumberText(offsetIndex + format);
+                    stream.WriteNumberText(offsetIndex + topOffset);
                     stream.WriteBytes(VerticalPositionSuffix);
                     skippedRows = 0;
                 }
@@ -278,13 +278,13 @@ namespace Custom.RenraNia.Printing
             printer.SendBytes(stream.ToByteArray());
         }
 
-        public static void EmitRasterRows(PrinterConnection printer, BitMatrix pImage, int alpha, int raster, int height, int maxwidth, bool blsTwoPhaseAlgo, int format)
+        public static void EmitRasterRows(PrinterConnection printer, BitMatrix pImage, int resolution, int raster, int height, int maxwidth, bool blsTwoPhaseAlgo, int topOffset)
         {
             PacketBuilder stream = new PacketBuilder();
-            int pageLength = height + format;
+            int pageLength = height + topOffset;
             stream.WriteBytes(ByteCommands.SelfTest);
             stream.WriteBytes(ResolutionPrefix);
-            stream.WriteNumberText(alpha);
+            stream.WriteNumberText(resolution);
             stream.WriteBytes(ResolutionSuffix);
             stream.WriteBytes(PageLengthPrefix);
             stream.WriteNumberText(pageLength);
@@ -297,7 +297,7 @@ namespace Custom.RenraNia.Printing
             }
             stream.WriteBytes(UncompressedMode);
             stream.WriteBytes(VerticalPositionPrefix);
-            stream.WriteNumberText(format);
+            stream.WriteNumberText(topOffset);
             stream.WriteBytes(VerticalPositionSuffix);
             stream.WriteBytes(HorizontalPositionPrefix);
             stream.WriteNumberText(HorizontalPosition);

@@ -25,7 +25,7 @@ namespace Custom.RenraNia.Printing
             PrinterName = LockedStringList.ResolveString(4, 1599335265, 13L);
             // Raster width in dots; images wider than this are not expected by this driver.
             PageWidth = 608;
-            ImageMode = 204;
+            ImageResolution = 204;
             ImageDithered = false;
 
             ImageFormat = PrinterImageEncoder.PrinterMode.Raster;
