@@ -126,7 +126,7 @@ namespace Custom.RenraNia
         private bool _isItalic;
         private bool _isUnderlined;
         private PrinterFont.FontSize _charWidth;
-        private PrinterFont.FontSize _charHeigth;
+        private PrinterFont.FontSize _charHeight;
         private PrinterFont.FontJustification _justification;
         private PrinterFont.FontType _charFontType;
         private PrinterFont.FontIntCharset _charFontIntCharset;
@@ -179,7 +179,7 @@ namespace Custom.RenraNia
         {
             get
             {
-                return _charHeigth;
+                return _charHeight;
             }
             set
             {
@@ -189,7 +189,7 @@ namespace Custom.RenraNia
                 {
                     throw new CustomException(CustomException.ErrorCodes.ERR_WRONGPARAMETERVALUE);
                 }
-                _charHeigth = value;
+                _charHeight = value;
             }
         }
 

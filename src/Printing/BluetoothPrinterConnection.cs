@@ -63,7 +63,7 @@ namespace Custom.RenraNia.Printing
         }
         public override void ClearBuffers()
         {
-            this.receiveBuffer.Clear2();
+            this.receiveBuffer.Clear();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public override byte[] ReceiveBytes()

@@ -28,10 +28,10 @@ namespace Custom.RenraNia.Printing
         public SyncByteBuffer()
         {
             this.buffer = new List<byte>();
-            this.Clear2();
+            this.Clear();
         }
 
-        public void Clear2()
+        public void Clear()
         {
             // Locks on the list itself; the field is assigned only in the constructor, so every
             // caller locks the same object.

@@ -59,7 +59,7 @@ namespace Custom.RenraNia.Printing {
         }
 
         public override void ClearBuffers() {
-            receiveState.Store.Clear2();
+            receiveState.Store.Clear();
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
