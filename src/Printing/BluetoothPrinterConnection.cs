@@ -260,7 +260,7 @@ namespace Custom.RenraNia.Printing
                 }
                 try
                 {
-                    BarcodeEncoder.Pause(TimeoutSettings.BatchSize, 17, 1);
+                    BarcodeEncoder.Pause(TimeoutSettings.PollInterval, 17, 1);
                 }
                 catch (System.Exception)
                 {
@@ -376,7 +376,7 @@ namespace Custom.RenraNia.Printing
                 }
                 try
                 {
-                    System.Threading.Thread.Sleep(TimeoutSettings.BatchSize);
+                    System.Threading.Thread.Sleep(TimeoutSettings.PollInterval);
                 }
                 catch (System.Exception)
                 {
@@ -430,7 +430,7 @@ namespace Custom.RenraNia.Printing
                 }
                 try
                 {
-                    System.Threading.Thread.Sleep(TimeoutSettings.BatchSize);
+                    System.Threading.Thread.Sleep(TimeoutSettings.PollInterval);
                 }
                 catch (System.Exception)
                 {
@@ -482,7 +482,7 @@ namespace Custom.RenraNia.Printing
             {
                 try
                 {
-                    BarcodeEncoder.Pause(TimeoutSettings.BatchSize, 718, 734);
+                    BarcodeEncoder.Pause(TimeoutSettings.PollInterval, 718, 734);
                 }
                 catch (System.Exception)
                 {

@@ -18,7 +18,7 @@ namespace Custom.RenraNia.Printing
 
         public static int AckTimeout = 2000;
 
-        public static int BatchSize = 20;
+        public static int PollInterval = 20;
 
         public static int RetryCount = 3;
     }

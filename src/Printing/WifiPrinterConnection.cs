@@ -170,11 +170,11 @@ namespace Custom.RenraNia.Printing {
             DateTime now = start = DateTime.Now;
             now = DateTime.Now;
             TimeSpan elapsed = now - start;
-            // The caller is always blocked for the full timeout, in 20 ms steps, while replies are
-            // collected in the background.
+            // The caller is always blocked for the full timeout, in PollInterval steps, while
+            // replies are collected in the background.
             while (elapsed.TotalMilliseconds < timeout) {
                 try {
-                    Thread.Sleep(20);
+                    Thread.Sleep(TimeoutSettings.PollInterval);
                 } catch (Exception) {
                 }
                 now = DateTime.Now;
@@ -243,7 +243,7 @@ namespace Custom.RenraNia.Printing {
                     break;
                 }
                 try {
-                    Thread.Sleep(TimeoutSettings.BatchSize);
+                    Thread.Sleep(TimeoutSettings.PollInterval);
                 } catch (Exception) {
                 }
             }
@@ -324,7 +324,7 @@ namespace Custom.RenraNia.Printing {
                     break;
                 }
                 try {
-                    Thread.Sleep(TimeoutSettings.BatchSize);
+                    Thread.Sleep(TimeoutSettings.PollInterval);
                 } catch (Exception) {
                 }
             }
@@ -356,12 +356,12 @@ namespace Custom.RenraNia.Printing {
                 DateTime now = DateTime.Now;
                 TimeSpan elapsed = now - start;
                 // The wait is bounded by ReadTimeout and returns null when nothing arrives,
-                // with the store polled every BatchSize milliseconds.
+                // with the store polled every PollInterval milliseconds.
                 if (elapsed.TotalMilliseconds >= this.ReadTimeout) {
                     return null;
                 }
                 try {
-                    Thread.Sleep(TimeoutSettings.BatchSize);
+                    Thread.Sleep(TimeoutSettings.PollInterval);
                 } catch (Exception) {
                 }
             }
@@ -389,7 +389,7 @@ namespace Custom.RenraNia.Printing {
             // finishes or fails.
             while (ReadStatus == AsyncStatus.Started) {
                 try {
-                    Thread.Sleep(TimeoutSettings.BatchSize);
+                    Thread.Sleep(TimeoutSettings.PollInterval);
                 } catch (Exception) {
                 }
             }
