@@ -19,7 +19,7 @@ namespace Custom.RenraNia
         /// one instance tracks only its last printer. Each call opens and hands on its own
         /// connection, so calls running at once do not swap printers.
         /// </summary>
-        private PrinterConnection ws;
+        private PrinterConnection lastConnection;
 
         public RenraNia()
         {
@@ -54,7 +54,7 @@ namespace Custom.RenraNia
 
         public CustomPrinter GetPrinterDriverWIFI(string printerIpAddr)
         {
-            PrinterConnection connection = ws = new WifiPrinterConnection();
+            PrinterConnection connection = lastConnection = new WifiPrinterConnection();
             // Port 9100 is used when no port is given; the result code from Open goes to the
             // factory unchecked, which decides from it what printer to return.
             int ret = connection.Open(printerIpAddr, 9100);
@@ -69,7 +69,7 @@ namespace Custom.RenraNia
 
         public CustomPrinter GetPrinterDriverWIFI(string printerIpAddr, int printerIpPort)
         {
-            PrinterConnection connection = ws = new WifiPrinterConnection();
+            PrinterConnection connection = lastConnection = new WifiPrinterConnection();
             int ret = connection.Open(printerIpAddr, printerIpPort);
             return PrinterFactory.CreatePrinter(ret, connection);
         }
@@ -92,7 +92,7 @@ namespace Custom.RenraNia
 
         public CustomPrinter GetPrinterDriverBT(PeerInformation btdevice)
         {
-            PrinterConnection connection = ws = new BluetoothPrinterConnection();
+            PrinterConnection connection = lastConnection = new BluetoothPrinterConnection();
             // The connect result code is passed on unchecked, the same way as for a network open.
             int ret = connection.Connect(btdevice);
             return PrinterFactory.CreatePrinter(ret, connection);
