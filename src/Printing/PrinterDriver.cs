@@ -101,18 +101,18 @@ namespace Custom.RenraNia.Printing
             // bytes are logged.
             if ((buffer != null) && (buffer.Length == 6))
             {
-                byte[] buffer3 = new byte[4];
+                byte[] status = new byte[4];
                 string message = LockedStringList.ResolveString(0, 1599334975, 11L);
                 for (int i = 0; i < 4; i++)
                 {
-                    buffer3[i] = buffer[2 + i];
+                    status[i] = buffer[2 + i];
                 }
                 for (int j = 0; j < 6; j++)
                 {
                     message = PrinterConnection.ConcatStrings(message, LockedStringList.ResolveString(8, 1599335136, 12L), FontCommands.FormatByte(ref buffer[j], ApiHelpers.DecodeString(903870012, 2, 17), 'ƴ', 'ƣ'), 750, 758);
                 }
                 DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033938, 7L, 7, null) + message);
-                return buffer3;
+                return status;
             }
             throw new CustomException(CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR, ApiHelpers.DecodeString(903869964, 8, 4));
         }
@@ -121,9 +121,9 @@ namespace Custom.RenraNia.Printing
         {
             byte[] buffer = this.GetPrinterFullStatusBuffer();
             // The four status bytes are read big-endian, so bytes 01 02 03 04 give 0x01020304.
-            long num = BufferUtilities.ToInt64BigEndian(buffer);
-            DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), BarcodeEncoder.ConcatStrings(DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033939, 0L, 6, null), BitMatrix.FormatToString(ref num, LockedStringList.ResolveString(6, 1599335234, 11L), 1017, 1009), 'ǥ', 499));
-            return PrinterStatus.FromStatusCode(num);
+            long code = BufferUtilities.ToInt64BigEndian(buffer);
+            DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), BarcodeEncoder.ConcatStrings(DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033939, 0L, 6, null), BitMatrix.FormatToString(ref code, LockedStringList.ResolveString(6, 1599335234, 11L), 1017, 1009), 'ǥ', 499));
+            return PrinterStatus.FromStatusCode(code);
         }
 
         public override string GetPrinterName()
@@ -360,8 +360,8 @@ namespace Custom.RenraNia.Printing
             // nor paper rolling.
             PrinterImageEncoder.PrintImage(this.Connection, mode, image, this.ImageResolution, alignment, scale, width, pageWidth, dithered, -1);
             DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), LockedStringList.ResolveString(1, 1599335226, 6L));
-            DateTime time3 = ApiHelpers.GetTimestamp(428, 433);
-            DateTime time2 = time3;
+            DateTime start = ApiHelpers.GetTimestamp(428, 433);
+            DateTime now = start;
             // Status errors inside the loop are ignored and polling continues. When
             // TimeoutSettings.LongTimeout elapses, the method returns without an exception, so the
             // caller cannot tell a finished print from a timeout. Polls are spaced 50 ms apart.
@@ -378,8 +378,8 @@ namespace Custom.RenraNia.Printing
                 catch(Exception)
                 {
                 }
-                time2 = ApiHelpers.GetTimestamp(666, 647);
-                TimeSpan elapsed = ApiHelpers.GetElapsed(ref time2, time3, 129, 143);
+                now = ApiHelpers.GetTimestamp(666, 647);
+                TimeSpan elapsed = ApiHelpers.GetElapsed(ref now, start, 129, 143);
                 if (PacketBuilder.GetTotalMilliseconds(ref elapsed, 500, 'ǭ') >= TimeoutSettings.LongTimeout)
                 {
                     return;
@@ -430,8 +430,8 @@ namespace Custom.RenraNia.Printing
             {
                 PrinterImageEncoder.PrintImage(this.Connection, this.ImageFormat, image, this.ImageResolution, (int) justification, CustomPrinter.ImageScale.IMAGE_SCALE_NONE, 0, this.PageWidth, this.ImageDithered, 0);
             }
-            DateTime time3 = ApiHelpers.GetTimestamp(309, 296);
-            DateTime time2 = time3;
+            DateTime start = ApiHelpers.GetTimestamp(309, 296);
+            DateTime now = start;
             // This uses the same completion wait as image printing: it stops when the printer is
             // neither spooling nor rolling, or when LongTimeout elapses.
             while (true)
@@ -447,8 +447,8 @@ namespace Custom.RenraNia.Printing
                 catch(Exception)
                 {
                 }
-                time2 = ApiHelpers.GetTimestamp(596, 585);
-                TimeSpan elapsed = ApiHelpers.GetElapsed(ref time2, time3, 906, 900);
+                now = ApiHelpers.GetTimestamp(596, 585);
+                TimeSpan elapsed = ApiHelpers.GetElapsed(ref now, start, 906, 900);
                 if (PacketBuilder.GetTotalMilliseconds(ref elapsed, 96, 'y') >= TimeoutSettings.LongTimeout)
                 {
                     return;
