@@ -46,33 +46,28 @@ namespace Custom.RenraNia.Printing
 
 		private static void AddEntry(string entry)
 		{
-			string text = string.Format(Constants.UTILS_DATEFORMAT_0, DateTime.Now);
-			string text2 = DiagnosticLog._tag + text + entry;
-			bool flag = false;
+			string time = string.Format(Constants.UTILS_DATEFORMAT_0, DateTime.Now);
+			string line = DiagnosticLog._tag + time + entry;
+			bool lockTaken = false;
 			List<string> entries = null;
-			checked
+			try
 			{
-				try
+				// The lock is taken on the list instance itself, so all access must go through
+				// this same object, captured in entries in case SetLoggingEnabled replaces it.
+				Monitor.Enter(entries = _entries, ref lockTaken);
+				// The log holds at most 500 entries. Once full, the oldest entry is dropped
+				// for each new one.
+				if (entries.Count >= 500)
 				{
-					// The lock is taken on the list instance itself, so all access must go through
-					// this same object, captured in entries in case SetLoggingEnabled replaces it.
-					Monitor.Enter(entries = _entries, ref flag);
-					// The log holds at most 500 entries. Once full, the oldest entry is dropped
-					// for each new one.
-					bool flag2 = entries.Count >= 500;
-					if (flag2)
-					{
-						entries.RemoveAt(0);
-					}
-					entries.Add(text2);
+					entries.RemoveAt(0);
 				}
-				finally
+				entries.Add(line);
+			}
+			finally
+			{
+				if (lockTaken)
 				{
-					bool flag3 = flag;
-					if (flag3)
-					{
-						Monitor.Exit(entries);
-					}
+					Monitor.Exit(entries);
 				}
 			}
 		}
@@ -81,67 +76,51 @@ namespace Custom.RenraNia.Printing
 		{
 			// The result is null while logging is off, and an empty array when logging is on but
 			// nothing was recorded.
-			bool num = !_enabled;
-			checked
+			string[] result;
+			if (!_enabled)
 			{
-				string[] result;
-				if (num)
-				{
-					result = null;
-				}
-				else
-				{
-					List<string> entries = null;
-					string[] result3;
-					try
-					{
-						bool flag = false;
-						try
-						{
-							// The list is captured into entries so that Exit releases exactly the
-							// object Enter locked.
-							Monitor.Enter(entries = _entries, ref flag);
-							string[] array = entries.ToArray();
-							// Copying and clearing happen under one lock, so each entry is
-							// returned by only one drain.
-							entries.RemoveRange(0, entries.Count);
-							result3 = array;
-						}
-						finally
-						{
-							bool flag2 = flag;
-							if (flag2)
-							{
-								Monitor.Exit(entries);
-							}
-						}
-					}
-					finally
-					{
-					}
-					result = result3;
-				}
-				return result;
+				result = null;
 			}
+			else
+			{
+				List<string> entries = null;
+				bool lockTaken = false;
+				try
+				{
+					// The list is captured into entries so that Exit releases exactly the
+					// object Enter locked.
+					Monitor.Enter(entries = _entries, ref lockTaken);
+					result = entries.ToArray();
+					// Copying and clearing happen under one lock, so each entry is
+					// returned by only one drain.
+					entries.RemoveRange(0, entries.Count);
+				}
+				finally
+				{
+					if (lockTaken)
+					{
+						Monitor.Exit(entries);
+					}
+				}
+			}
+			return result;
 		}
 
 		public static string GetCallerName()
 		{
 			string result;
-			string result2;
 			if (_enabled)
 			{
 				// Frame 1 is the method that called GetCallerName. This is only done when logging
 				// is on, because building a stack trace is costly.
 				StackTrace stackTrace = new StackTrace();
-				result = stackTrace.GetFrame(1).GetMethod().ReflectedType.Name;
-				result2 = result + ":" + stackTrace.GetFrame(1).GetMethod().Name;
+				result = stackTrace.GetFrame(1).GetMethod().ReflectedType.Name + ":" + stackTrace.GetFrame(1).GetMethod().Name;
 			}
 			else
 			{
-				result2 = "<Method>";
+				result = "<Method>";
 			}
-			return result2;
+			return result;
 		}
 	}
 }
