@@ -89,7 +89,7 @@ namespace Custom.RenraNia
         /// </summary>
         public override string ToString()
         {
-            return LockedStringList.ResolveString(5, 1599335212, 10L) + this.ErrorCode + DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532034025, 6L, 5, (object) null) + this.DescribeErrorCode(this.ErrorCode) + LockedStringList.ResolveString(7, 1599335176, 11L);
+            return LockedStringList.ResolveString(5, 1599335212, 10L) + this.ErrorCode + DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532034025, 6L, 5, null) + this.DescribeErrorCode(this.ErrorCode) + LockedStringList.ResolveString(7, 1599335176, 11L);
         }
 
         public string GetAdditionalErrorDescription()
@@ -111,7 +111,7 @@ namespace Custom.RenraNia
                     description = ApiHelpers.DecodeString(903870051, 7, 19);
                     break;
                 case CustomException.ErrorCodes.ERR_PRINTERNOTCONNECTED:
-                    description = DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532034033, 10L, 6, (object) null);
+                    description = DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532034033, 10L, 6, null);
                     break;
                 case CustomException.ErrorCodes.ERR_PRINTERCOMMUNICATIONERROR:
                     description = LockedStringList.ResolveString(4, 1599335423, 12L);
@@ -120,7 +120,7 @@ namespace Custom.RenraNia
                     description = ApiHelpers.DecodeString(903870354, 0, 14);
                     break;
                 case CustomException.ErrorCodes.ERR_DEVICENOTSUPPORTED:
-                    description = DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033998, 0L, 2, (object) null);
+                    description = DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033998, 0L, 2, null);
                     break;
                 case CustomException.ErrorCodes.ERR_DEVICENOTRECOGNIZED:
                     description = LockedStringList.ResolveString(5, 1599335384, 7L);
@@ -129,7 +129,7 @@ namespace Custom.RenraNia
                     description = ApiHelpers.DecodeString(903870351, 1, 27);
                     break;
                 case CustomException.ErrorCodes.WNG_UNSUPPORTEDFUNCTION:
-                    description = DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033825, 2L, 4, (object) null);
+                    description = DeepSeaObfuscator.ObfuscationAttribute.DecodeString(1532033825, 2L, 4, null);
                     break;
             }
             return description;

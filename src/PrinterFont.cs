@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -301,9 +300,9 @@ namespace Custom.RenraNia
                 // The bounds are read from the enum on every call, so a new member with a higher
                 // value is accepted without changing this code. This is only a range test, so a
                 // gap in the values would still pass.
-                int num = (int)Enumerable.Max(Enumerable.Cast<PrinterFont.FontIntCharset>((IEnumerable)typeof(PrinterFont.FontIntCharset).GetEnumValues()));
-                int num2 = (int)Enumerable.Min(Enumerable.Cast<PrinterFont.FontIntCharset>((IEnumerable)typeof(PrinterFont.FontIntCharset).GetEnumValues()));
-                if (value < (PrinterFont.FontIntCharset)num2 || value > (PrinterFont.FontIntCharset)num)
+                PrinterFont.FontIntCharset max = Enumerable.Max(Enumerable.Cast<PrinterFont.FontIntCharset>(typeof(PrinterFont.FontIntCharset).GetEnumValues()));
+                PrinterFont.FontIntCharset min = Enumerable.Min(Enumerable.Cast<PrinterFont.FontIntCharset>(typeof(PrinterFont.FontIntCharset).GetEnumValues()));
+                if (value < min || value > max)
                 {
                     throw new CustomException(CustomException.ErrorCodes.ERR_WRONGPARAMETERVALUE);
                 }

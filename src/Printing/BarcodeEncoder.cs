@@ -1196,7 +1196,7 @@ namespace Custom.RenraNia.Printing
             {
                 return null;
             }
-            return ((Encoding)encoding).GetBytes((string)(object)text);
+            return encoding.GetBytes((string)(object)text);
         }
 
         [SecuritySafeCritical]
@@ -1204,7 +1204,7 @@ namespace Custom.RenraNia.Printing
         {
             if ((key ^ seed) - 22 == 0)
             {
-                ((TextBlock)textBlock).FontWeight = weight;
+                textBlock.FontWeight = weight;
             }
         }
 

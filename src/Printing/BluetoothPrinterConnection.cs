@@ -535,7 +535,7 @@ namespace Custom.RenraNia.Printing
         {
             if ((key ^ check) == 59)
             {
-                ((System.Windows.Controls.TextBlock)textBlock).TextAlignment = alignment;
+                textBlock.TextAlignment = alignment;
             }
         }
         [global::System.Security.SecuritySafeCriticalAttribute]
@@ -545,7 +545,7 @@ namespace Custom.RenraNia.Printing
         {
             if ((key ^ check) == 21)
             {
-                ((System.Windows.Controls.TextBlock)textBlock).Text = (string)(object)text;
+                textBlock.Text = (string)(object)text;
             }
         }
         [global::System.Security.SecuritySafeCriticalAttribute]
@@ -554,7 +554,7 @@ namespace Custom.RenraNia.Printing
         {
             if ((key ^ check) == 76)
             {
-                ((global::System.Windows.FrameworkElement)element).VerticalAlignment = alignment;
+                element.VerticalAlignment = alignment;
             }
         }
     }

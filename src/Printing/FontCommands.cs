@@ -53,7 +53,7 @@ namespace Custom.RenraNia.Printing
             // width index 2 gives 0x21. An index outside 0..7 throws IndexOutOfRangeException.
             size = heightBits[(int)font.CharHeight] | widthBits[(int)font.CharWidth];
 
-            DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), DeepSeaObfuscator.ObfuscateAssemblyAttribute.JoinValues<object, object>(ApiHelpers.DecodeString(903869969, 4, 5), (object)size, 948, 'Ν'));
+            DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), DeepSeaObfuscator.ObfuscateAssemblyAttribute.JoinValues<object, object>(ApiHelpers.DecodeString(903869969, 4, 5), size, 948, 'Ν'));
 
             packet.WriteBytes(ByteCommands.CharacterSizePrefix);
             packet.WriteLowByte(size);
@@ -89,7 +89,7 @@ namespace Custom.RenraNia.Printing
         internal static void SetFontSize<T0>(T0 textBlock, double fontSize, int key, char check) where T0 : System.Windows.Controls.TextBlock
         {
             if (((check ^ key) - 44) == 0)
-                ((System.Windows.Controls.TextBlock)textBlock).FontSize = fontSize;
+                textBlock.FontSize = fontSize;
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Custom.RenraNia.Printing
         {
             string result = null;
             if (((key ^ check) - 23) == 0)
-                result = ((Byte)value).ToString((String)(object)format);
+                result = value.ToString((String)(object)format);
             return result;
         }
 
@@ -112,7 +112,7 @@ namespace Custom.RenraNia.Printing
         internal static void StartTask<T0>(T0 task, Int16 key, Int16 check) where T0 : System.Threading.Tasks.Task
         {
             if (((key ^ check) - 117) == 0)
-                ((Task)task).Start();
+                task.Start();
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace Custom.RenraNia.Printing
         internal static void SetKeepAlive<T0>(T0 control, bool keepAlive, int check, Int16 key) where T0 : Windows.Networking.Sockets.StreamSocketControl
         {
             if (((key ^ check) - 19) == 0)
-                ((StreamSocketControl)control).KeepAlive = keepAlive;
+                control.KeepAlive = keepAlive;
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Custom.RenraNia.Printing
         internal static void SetOutboundBufferSize<T0>(T0 control, uint bufferSize, char check, char key) where T0 : Windows.Networking.Sockets.StreamSocketControl
         {
             if (((key ^ check) - 102) == 0)
-                ((StreamSocketControl)control).OutboundBufferSizeInBytes = bufferSize;
+                control.OutboundBufferSizeInBytes = bufferSize;
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace Custom.RenraNia.Printing
         {
             int[] pixels = null;
             if (((key ^ check) - 79) == 0)
-                pixels = ((System.Windows.Media.Imaging.WriteableBitmap)bitmap).Pixels;
+                pixels = bitmap.Pixels;
             return pixels;
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Linq;
 using System.Windows.Media.Imaging;
 
@@ -35,8 +34,8 @@ namespace Custom.RenraNia.Printing
             }
             // The allowed scale range is taken from the smallest and largest defined ImageScale
             // values, so any value between them passes this check.
-            CustomPrinter.ImageScale maxScale = ((IEnumerable) BitMatrix.GetEnumValues(typeof(CustomPrinter.ImageScale), 674, 650)).Cast<CustomPrinter.ImageScale>().Max();
-            CustomPrinter.ImageScale minScale = ((IEnumerable) BitMatrix.GetEnumValues(typeof(CustomPrinter.ImageScale), 777, 801)).Cast<CustomPrinter.ImageScale>().Min();
+            CustomPrinter.ImageScale maxScale = BitMatrix.GetEnumValues(typeof(CustomPrinter.ImageScale), 674, 650).Cast<CustomPrinter.ImageScale>().Max();
+            CustomPrinter.ImageScale minScale = BitMatrix.GetEnumValues(typeof(CustomPrinter.ImageScale), 777, 801).Cast<CustomPrinter.ImageScale>().Min();
             if ((imageScale > maxScale) || (imageScale < minScale))
             {
                 throw new CustomException(CustomException.ErrorCodes.ERR_WRONGPARAMETERVALUE);

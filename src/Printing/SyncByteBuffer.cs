@@ -77,7 +77,7 @@ namespace Custom.RenraNia.Printing
 
         internal static System.Reflection.Assembly GetExecutingAssembly(short c, short k) => System.Reflection.Assembly.GetExecutingAssembly();
 
-        internal static void ExitMonitor<T0>(T0 c, char k, char q) => System.Threading.Monitor.Exit((object)c);
+        internal static void ExitMonitor<T0>(T0 c, char k, char q) => System.Threading.Monitor.Exit(c);
         
         internal static Windows.Storage.Streams.IBuffer DetachWriterBuffer<T0>(T0 c, int k, int q) where T0 : Windows.Storage.Streams.DataWriter => c.DetachBuffer();
     }

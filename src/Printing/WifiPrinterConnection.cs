@@ -19,8 +19,7 @@ namespace Custom.RenraNia.Printing {
 
         public WifiPrinterConnection() {
             receiveState = new BufferUtilities.StateHolder();
-            object store = new SyncByteBuffer();
-            receiveState.Store = (SyncByteBuffer) store;
+            receiveState.Store = new SyncByteBuffer();
         }
 
         /// <summary>
@@ -269,8 +268,8 @@ namespace Custom.RenraNia.Printing {
             }
             if (ActiveSocket != null) {
                 try {
-                    ((IDisposable) ActiveSocket.InputStream).Dispose();
-                    ((IDisposable) ActiveSocket.OutputStream).Dispose();
+                    ActiveSocket.InputStream.Dispose();
+                    ActiveSocket.OutputStream.Dispose();
                     ActiveSocket.Dispose();
                     ActiveSocket = null;
                 } catch (Exception) {
