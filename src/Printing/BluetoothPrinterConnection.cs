@@ -197,7 +197,7 @@ namespace Custom.RenraNia.Printing
                 // The reader thread is set up only after the socket is open, because ReceiveLoop
                 // reads from ActiveSocket.
                 this.workerState.Worker = new System.Threading.Thread(this.ReceiveLoop) { IsBackground = true };
-                BufferUtilities.ControlThread<System.Threading.Thread>(this.workerState.Worker, 838, 824);
+                BufferUtilities.ControlThread(this.workerState.Worker, 838, 824);
                 // After connecting, the model query is run once, which checks that the printer
                 // answers; its value becomes the return value.
                 return this.GetModelCode();
@@ -283,7 +283,7 @@ namespace Custom.RenraNia.Printing
                 // errors at each step are swallowed so closing always returns true.
                 if (null != this.workerState.Worker)
                 {
-                    BufferUtilities.ControlThread<System.Threading.Thread>(this.workerState.Worker, 553, 598);
+                    BufferUtilities.ControlThread(this.workerState.Worker, 553, 598);
                     this.workerState.Worker = null;
                 }
             }

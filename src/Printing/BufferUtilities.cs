@@ -65,7 +65,7 @@ namespace Custom.RenraNia.Printing
         /// Запускает или прерывает поток в зависимости от переданного кода.
         /// </summary>
         [SecuritySafeCritical]
-        internal static void ControlThread<T>(Thread thread, int code, short key)
+        internal static void ControlThread(Thread thread, int code, short key)
 		{
 			// The thread is started when key XOR code equals 126 and aborted when it equals 127.
 			// Any other result does nothing.

@@ -258,7 +258,7 @@ namespace Custom.RenraNia.Printing {
         public bool CloseSockets() {
             try {
                 if (ReceiveThread != null) {
-                    BufferUtilities.ControlThread<System.Threading.Thread>(ReceiveThread, 553, 598);
+                    BufferUtilities.ControlThread(ReceiveThread, 553, 598);
                     ReceiveThread = null;
                 }
             } catch (Exception) {
