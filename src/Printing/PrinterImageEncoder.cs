@@ -238,15 +238,15 @@ namespace Custom.RenraNia.Printing
             stream.WriteBytes(HorizontalPositionPrefix);
             stream.WriteNumberText(HorizontalPosition);
             stream.WriteBytes(HorizontalPositionSuffix);
-            PacketBuilder str = null;
+            PacketBuilder row = null;
             int skippedRows = 0;
             DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), LockedStringList.ResolveString(5, 1599334426, 9L));
             for (int offsetIndex = 0; offsetIndex < height; offsetIndex++)
             {
-                str = PackRunLength(pImage, offsetIndex, maxwidth, raster);
+                row = PackRunLength(pImage, offsetIndex, maxwidth, raster);
                 // Blank rows are not sent; the number skipped is remembered so the vertical
                 // position can be reset before the next printed row.
-                if (str == null)
+                if (row == null)
                 {
                     skippedRows++;
                     continue;
@@ -260,7 +260,7 @@ namespace Custom.RenraNia.Printing
                     stream.WriteBytes(VerticalPositionSuffix);
                     skippedRows = 0;
                 }
-                stream.WriteBuffer(str);
+                stream.WriteBuffer(row);
                 // Data is flushed once the buffer reaches FlushThreshold (204800 bytes), so memory
                 // stays bounded for tall images; one row may push it a little past the limit.
                 if (stream.GetLength() >= FlushThreshold)
@@ -301,19 +301,19 @@ namespace Custom.RenraNia.Printing
             stream.WriteBytes(HorizontalPositionPrefix);
             stream.WriteNumberText(HorizontalPosition);
             stream.WriteBytes(HorizontalPositionSuffix);
-            PacketBuilder str = null;
+            PacketBuilder row = null;
             DiagnosticLog.LogEvent(DiagnosticLog.GetCallerName(), LockedStringList.ResolveString(6, 1599334425, 15L));
             for (int offsetIndex = 0; offsetIndex < height; offsetIndex++)
             {
-                str = PackBits(pImage, offsetIndex, maxwidth, raster);
+                row = PackBits(pImage, offsetIndex, maxwidth, raster);
                 // Unlike the compressed path, an empty row here is still sent as a one-byte zero
                 // row so the vertical position advances.
-                if (str == null)
+                if (row == null)
                 {
                     stream.WriteBytes(EmptyRasterRow);
                     continue;
                 }
-                stream.WriteBuffer(str);
+                stream.WriteBuffer(row);
                 if (stream.GetLength() >= FlushThreshold)
                 {
                     printer.SendBytes(stream.ToByteArray());
@@ -595,34 +595,34 @@ namespace Custom.RenraNia.Printing
             // Same bit layout as PackRunLength, but the bytes go out unpacked and the row length
             // is their raw count.
             int mask = 0x80;
-            int first = 0;
+            int bits = 0;
             for (int bit = 0; bit < raster; bit++)
             {
                 mask = mask >> 1;
                 if (mask == 0)
                 {
-                    packed.WriteLowByte(first);
+                    packed.WriteLowByte(bits);
                     mask = 0x80;
-                    first = 0;
+                    bits = 0;
                 }
             }
             for (int bit = 0; bit < count; bit++)
             {
                 if (image.GetCell(bit, offsetIndex) == 0)
                 {
-                    first |= mask;
+                    bits |= mask;
                 }
                 mask = mask >> 1;
                 if (mask == 0)
                 {
-                    packed.WriteLowByte(first);
+                    packed.WriteLowByte(bits);
                     mask = 0x80;
-                    first = 0;
+                    bits = 0;
                 }
             }
             if (mask != 0x80)
             {
-                packed.WriteLowByte(first);
+                packed.WriteLowByte(bits);
             }
             result.WriteBytes(RasterRowPrefix);
             result.WriteNumberText(packed.GetLength());
